@@ -1169,7 +1169,8 @@ namespace pxCommands
         public string pxToString(ResultBuffer _rb)
         {
             string retVal = "";
-            Autodesk.AutoCAD.DatabaseServices.TypedValue[] _rbArr = _rb.AsArray();
+            // A call without arguments passes null.
+            Autodesk.AutoCAD.DatabaseServices.TypedValue[] _rbArr = _rb == null ? new Autodesk.AutoCAD.DatabaseServices.TypedValue[0] : _rb.AsArray();
             if (_rbArr.Length == 1)
             {
                 try

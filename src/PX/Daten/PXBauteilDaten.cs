@@ -58,21 +58,21 @@ namespace PX.Daten
         }
         #region Geometrische Infos
         Vector3d _lineLine_X;
-        [Vector(Vector.VectorFor.LineLineX)]
+        [Vector(Vector.VectorFor.LineLine_X)]
         public Vector3d LineLine_X
         {
             get { return _lineLine_X; }
             set { _lineLine_X = value; }
         }
         Vector3d _lineLine_Y;
-        [Vector(Vector.VectorFor.LineLineY)]
+        [Vector(Vector.VectorFor.LineLine_Y)]
         public Vector3d LineLine_Y
         {
             get { return _lineLine_Y; }
             set { _lineLine_Y = value; }
         }
         Vector3d _lineLine_Z;
-        [Vector(Vector.VectorFor.LineLineZ)]
+        [Vector(Vector.VectorFor.LineLine_Z)]
         public Vector3d LineLine_Z
         {
             get { return _lineLine_Z; }
@@ -80,21 +80,21 @@ namespace PX.Daten
         }
 
         Vector3d _line_X;
-        [Vector(Vector.VectorFor.LineX)]
+        [Vector(Vector.VectorFor.Line_X)]
         public Vector3d Line_X
         {
             get { return _line_X; }
             set { _line_X = value; }
         }
         Vector3d _line_Y;
-        [Vector(Vector.VectorFor.LineY)]
+        [Vector(Vector.VectorFor.Line_Y)]
         public Vector3d Line_Y
         {
             get { return _line_Y; }
             set { _line_Y = value; }
         }
         Vector3d _line_Z;
-        [Vector(Vector.VectorFor.LineZ)]
+        [Vector(Vector.VectorFor.Line_Z)]
         public Vector3d Line_Z
         {
             get { return _line_Z; }
@@ -102,21 +102,21 @@ namespace PX.Daten
         }
 
         Vector3d _block_X;
-        [Vector(Vector.VectorFor.BlockX)]
+        [Vector(Vector.VectorFor.Block_X)]
         public Vector3d Block_X
         {
             get { return _block_X; }
             set { _block_X = value; }
         }
         Vector3d _block_Y;
-        [Vector(Vector.VectorFor.BlockY)]
+        [Vector(Vector.VectorFor.Block_Y)]
         public Vector3d Block_Y
         {
             get { return _block_Y; }
             set { _block_Y = value; }
         }
         Vector3d _block_Z;
-        [Vector(Vector.VectorFor.BlockZ)]
+        [Vector(Vector.VectorFor.Block_Z)]
         public Vector3d Block_Z
         {
             get { return _block_Z; }
@@ -124,14 +124,14 @@ namespace PX.Daten
         }
 
         Point3d _LineLinePosition;
-        [Position(Position.PositionFor.LineLine)]
+        [Position(Position.PositionFor.LineLinePosition)]
         public Point3d LineLinePosition
         {
             get { return _LineLinePosition; }
             set { _LineLinePosition = value; }
         }
         Point3d _BasePoint;
-        [Position(Position.PositionFor.Base)]
+        [Position(Position.PositionFor.BasePoint)]
         public Point3d BasePoint
         {
             get { return _BasePoint; }

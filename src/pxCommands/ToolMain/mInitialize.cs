@@ -10,13 +10,10 @@ namespace pxCommands.ToolMain
     using Autodesk.AutoCAD.DatabaseServices;
     using Autodesk.AutoCAD.Geometry;
     using Autodesk.AutoCAD.Runtime;
-    using PipeHelpingClasses;
-    using DBTools;
     using pxHelper;
     using PipeOptions;
     using PipeOptions.pxRegistry;
     using pxCommands.AssemblyInfo;
-    using pxHelper.GlobalVariable;
     using Autodesk.AutoCAD.Colors;
     using System.Windows.Forms;
     using Autodesk.AutoCAD.GraphicsInterface;

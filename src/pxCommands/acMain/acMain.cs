@@ -2,7 +2,6 @@ namespace pxCommands.acMain
 {
     using Autodesk.AutoCAD.DatabaseServices;
     using Autodesk.AutoCAD.Runtime;
-    using PipeHelpingClasses;
     using pxCommands.ToolMain;
 
     public class acMain : mInitialize

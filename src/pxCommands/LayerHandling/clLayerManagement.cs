@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+
+namespace LayerHandling
+{
+    /// <summary>
+    /// Leitungs- und Grundlayer der aktuellen Zeichnung: Suche, Anlage und die Befehle dazu.
+    /// </summary>
+    public class clLayerManagement : pxCommands.acMain.acMain
+    {
+        static Database Db { get { return HostApplicationServices.WorkingDatabase; } }
+
+        public static List<clLeitungLayer> GetLayerSettingsFromDrawing(string _dictKey)
+        {
+            List<clLeitungLayer> layers = new List<clLeitungLayer>();
+            foreach (KeyValuePair<string, Xrecord> entry in clLeitungLayersCollection.ReadFromDrawing(_dictKey))
+                layers.Add(new clLeitungLayer(Convert.ToInt32(entry.Key), entry.Value));
+            return layers.OrderBy(l => l.PXLeitungNummer).ToList();
+        }
+
+        public static List<clBasicLayer> GetBasicLayerSettingsFromDrawing(string _dictKey)
+        {
+            List<clBasicLayer> layers = new List<clBasicLayer>();
+            foreach (KeyValuePair<string, Xrecord> entry in clBasicLayersCollection.ReadFromDrawing(_dictKey))
+                layers.Add(new clBasicLayer(entry.Key, entry.Value));
+            return layers;
+        }
+
+        static List<clLeitungLayer> LeitungLayers { get { return GetLayerSettingsFromDrawing(clLeitungLayersCollection.DictKey); } }
+
+        /// <summary>
+        /// _nr, wenn die Zeichnung diese Leitungsebene hat, sonst ihre kleinste Nummer; -1, wenn sie keine hat.
+        /// </summary>
+        public static int GetLeitungLayer(int _nr)
+        {
+            List<clLeitungLayer> layers = LeitungLayers;
+            if (layers.Any(l => l.PXLeitungNummer == _nr))
+                return _nr;
+            return layers.Count > 0 ? layers[0].PXLeitungNummer : -1;
+        }
+
+        /// <summary>
+        /// Namen der Leitungsebenen der Zeichnung (groß geschrieben bei _upper); hat die Zeichnung noch
+        /// keine, die der Einstellungen.
+        /// </summary>
+        public static List<string> GetLeitungLayerNamen(bool _upper)
+        {
+            List<string> names = LeitungLayers.Select(l => l.LayerName).ToList();
+            if (names.Count == 0 && _regObject != null)
+                names = _regObject.RegLayers.Select(l => l.Name).ToList();
+            return names.Select(n => _upper ? n.ToUpper() : n).ToList();
+        }
+
+        /// <summary>
+        /// Die Leitungsebene _nr der Zeichnung. Fehlt sie, wird sie angelegt und gespeichert: mit _name
+        /// (leer: Name aus den Einstellungen), Farbe und Beschreibung aus den Einstellungen.
+        /// </summary>
+        public static clLeitungLayer cmdGetLayer(int _nr, string _name)
+        {
+            List<clLeitungLayer> layers = LeitungLayers;
+            clLeitungLayer found = layers.FirstOrDefault(l => l.PXLeitungNummer == _nr);
+            if (found != null)
+                return found;
+            PipeOptions.pxRegistry.PX_RegLayer reg = _regObject == null ? null : _regObject.RegLayers.FirstOrDefault(l => l.Nummer == _nr);
+            if (string.IsNullOrEmpty(_name))
+                _name = reg != null ? reg.Name : (_regObject == null ? "" : _regObject.PREFIX) + _nr.ToString("00");
+            found = new clLeitungLayer(_nr, _name, reg != null ? reg.Color : System.Drawing.Color.White.ToArgb(), reg != null ? reg.Description : "");
+            clLeitungLayersCollection col = new clLeitungLayersCollection();
+            col.AddRange(layers);
+            col.Add(found);
+            col.SaveToDrawing();
+            return found;
+        }
+
+        /// <summary>
+        /// Die Leitungsebene mit diesem AutoCAD-Layernamen; Nummer -1, wenn es keine ist.
+        /// </summary>
+        public static clLeitungLayer cmdGetLayer(string _layerName)
+        {
+            clLeitungLayer found = LeitungLayers.FirstOrDefault(l => string.Equals(l.LayerName, _layerName, StringComparison.OrdinalIgnoreCase));
+            return found ?? new clLeitungLayer(-1, _layerName, System.Drawing.Color.White.ToArgb(), "");
+        }
+
+        /// <summary>
+        /// Der Grundlayer mit diesem Anzeige- oder Layernamen. Fehlt er, wird er mit diesem Namen als
+        /// Layername und _descr angelegt und gespeichert.
+        /// </summary>
+        public static clBasicLayer cmdGetBasicLayer(string _name, string _descr)
+        {
+            List<clBasicLayer> layers = GetBasicLayerSettingsFromDrawing(clBasicLayersCollection.DictKey);
+            clBasicLayer found = layers.FirstOrDefault(l => string.Equals(l.Name, _name, StringComparison.OrdinalIgnoreCase))
+                              ?? layers.FirstOrDefault(l => string.Equals(l.LayerName, _name, StringComparison.OrdinalIgnoreCase));
+            if (found != null)
+                return found;
+            found = new clBasicLayer(_name, _name, System.Drawing.Color.White.ToArgb());
+            found.LayerDescription = _descr;
+            clBasicLayersCollection col = new clBasicLayersCollection();
+            col.AddRange(layers);
+            col.Add(found);
+            col.SaveToDrawing();
+            return found;
+        }
+
+        /// <summary>
+        /// Macht die Leitungsebene _nr zum aktuellen Layer und liefert ihren Namen.
+        /// </summary>
+        public static string cmdGetSetLeitungLay(int _nr)
+        {
+            clLeitungLayer layer = cmdGetLayer(_nr, "");
+            layer.SetToCurrentLayer(Db);
+            return layer.LayerName;
+        }
+
+        /// <summary>
+        /// Befehl pxSetLtgLay: fragt die Nummer der Leitungsebene ab und macht sie zum aktuellen Layer.
+        /// </summary>
+        public static void cmdGetSetLeitungLay()
+        {
+            Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
+            PromptIntegerOptions opt = new PromptIntegerOptions("\nNummer der Leitungsebene");
+            opt.AllowNone = true;
+            PromptIntegerResult res = ed.GetInteger(opt);
+            if (res.Status != PromptStatus.OK)
+                return;
+            string name = cmdGetSetLeitungLay(res.Value);
+            ed.WriteMessage("\nAktueller Layer: " + name);
+        }
+
+        /// <summary>
+        /// Befehl pxLayerSettings: Dialog mit den Leitungs- und Grundlayern der Zeichnung.
+        /// </summary>
+        public static void cmdLayerConfig(string _version)
+        {
+            throw new NotImplementedException("LayerHandling layer-configuration dialog (issue 6)");
+        }
+
+        /// <summary>
+        /// Befehl pxLeitungLayerPalette: Palette der Leitungsebenen.
+        /// </summary>
+        public static void cmdLayerPalette(string _version)
+        {
+            throw new NotImplementedException("LayerHandling pipeline-layer palette (issue 6)");
+        }
+    }
+}
