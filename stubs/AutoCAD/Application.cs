@@ -143,7 +143,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 {
     public static class Application
     {
-        static readonly Dictionary<string, object> variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase) { { "TILEMODE", 1 } };
+        static readonly Dictionary<string, object> variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase) { { "TILEMODE", 1 }, { "LAYOUTREGENCTL", 2 } };
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
         /// <summary>The host's version: 19.1.</summary>
         public static Version Version { get; } = new Version(19, 1);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
-using Autodesk.AutoCAD.ApplicationServices;
+using System.Linq;
+using System.Windows.Forms;
+using Document = Autodesk.AutoCAD.ApplicationServices.Document;
 using Autodesk.AutoCAD.Host;
 
 namespace PxTests
@@ -12,6 +14,8 @@ namespace PxTests
     public static class Acad
     {
         public static readonly string Root;
+        /// <summary>What the plug-ins printed when they were loaded.</summary>
+        public static readonly string StartOutput;
 
         static Acad()
         {
@@ -20,10 +24,9 @@ namespace PxTests
                 dir = Path.GetDirectoryName(dir);
             Root = dir;
             Environment.CurrentDirectory = Root;
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "settings"));
             if (Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument == null)
                 Host.NewDocument();
-            Capture(() =>
+            StartOutput = Capture(() =>
             {
                 Host.Load(typeof(pxCommands.Commands).Assembly);
                 Host.Load(typeof(DT_LispExtension.DTLispExtension).Assembly);
@@ -63,6 +66,45 @@ namespace PxTests
         }
 
         public static string List() { return Run("LIST"); }
+
+        /// <summary>
+        /// Acts on the next modal window (dialog or message box) that opens: act fills it in and
+        /// presses a button, as a user would.
+        /// </summary>
+        public static void OnDialog(Action<Form> act)
+        {
+            EventHandler idle = null;
+            idle = (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                Application.Idle -= idle;
+                act(form);
+            };
+            Application.Idle += idle;
+        }
+
+        /// <summary>Clicks the button whose text (without its access key) is given.</summary>
+        public static void Press(Control parent, string text)
+        {
+            Button button = Find<Button>(parent, b => b.Text.Replace("&", "") == text);
+            button.PerformClick();
+        }
+
+        public static T Find<T>(Control parent, Func<T, bool> match) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                T found = c as T;
+                if (found != null && match(found))
+                    return found;
+                found = Find(c, match);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
 
         static string Capture(Action action)
         {
