@@ -848,7 +848,7 @@ namespace pxCommands
         public void pxMnuBlockBauteilSetLayers(ResultBuffer _rb)
         {
             pxCommands.acMain.acMain._myInit();
-            Autodesk.AutoCAD.DatabaseServices.TypedValue[] args = _rb.AsArray();
+            Autodesk.AutoCAD.DatabaseServices.TypedValue[] args = _rb == null ? new Autodesk.AutoCAD.DatabaseServices.TypedValue[0] : _rb.AsArray();
             string _blkName = "";
             foreach (Autodesk.AutoCAD.DatabaseServices.TypedValue arg in args)
             {
