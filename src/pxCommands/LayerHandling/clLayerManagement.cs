@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
+using AcObjectExtensions;
 
 namespace LayerHandling
 {
@@ -134,7 +135,29 @@ namespace LayerHandling
         /// </summary>
         public static void cmdLayerConfig(string _version)
         {
-            throw new NotImplementedException("LayerHandling layer-configuration dialog (issue 6)");
+            using (frmLayerConfig dlg = new frmLayerConfig(_version, LeitungLayers, GetBasicLayerSettingsFromDrawing(clBasicLayersCollection.DictKey)))
+            {
+                if (Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg) != System.Windows.Forms.DialogResult.OK)
+                    return;
+                clLeitungLayersCollection leitung = dlg.LeitungLayers;
+                clBasicLayersCollection basic = dlg.BasicLayers;
+                leitung.SaveToDrawing();
+                basic.SaveToDrawing();
+                UpdateLayers(leitung.Cast<clLayer>().Concat(basic));
+            }
+        }
+
+        /// <summary>
+        /// Legt die AutoCAD-Layer an bzw. übernimmt Farbe und Beschreibung in die vorhandenen.
+        /// </summary>
+        static void UpdateLayers(IEnumerable<clLayer> layers)
+        {
+            using (Transaction tr = Db.TransactionManager.StartTransaction())
+            {
+                foreach (clLayer l in layers)
+                    l.UpdateLayer(tr, Db.dtAddLayer(tr, l.LayerName));
+                tr.Commit();
+            }
         }
 
         /// <summary>
@@ -142,7 +165,17 @@ namespace LayerHandling
         /// </summary>
         public static void cmdLayerPalette(string _version)
         {
-            throw new NotImplementedException("LayerHandling pipeline-layer palette (issue 6)");
+            if (_palette == null)
+            {
+                _paletteControl = new ucLeitungLayerPalette();
+                _palette = new Autodesk.AutoCAD.Windows.PaletteSet("pipeXPRESS " + _version);
+                _palette.Add("Leitungen", _paletteControl);
+            }
+            _paletteControl.Fill(LeitungLayers);
+            _palette.Visible = true;
         }
+
+        static Autodesk.AutoCAD.Windows.PaletteSet _palette;
+        static ucLeitungLayerPalette _paletteControl;
     }
 }
