@@ -102,6 +102,7 @@ namespace DT_LispExtension
                     validator.Validate(plotInfo);
 
                     //Neues Layout muss vorhanden sein.
+                    Layout2.CopyFrom(settingNeu);
                     Layout2.AddToPlotSettingsDictionary(database);
 
                     plotInfo.Layout = Layout2.ObjectId;
@@ -644,9 +645,9 @@ namespace DT_LispExtension
                         rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListEnd), -1));
                     }
                     rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListEnd), -1));
+                rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListEnd), -1));
             }
 
-            rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListEnd), -1));
             rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListEnd), -1));
             return rb;
         }
@@ -1034,7 +1035,7 @@ namespace DT_LispExtension
         /// instance.
         /// </summary>
         [Autodesk.AutoCAD.Runtime.CommandMethod("HDDINFO")]
-        public static void HDDinfo(string[] args)
+        public static void HDDinfo()
         {
             StringCollection strCol = new StringCollection();
 
@@ -1411,9 +1412,9 @@ namespace DT_LispExtension
                 t = Tid.GetObject(OpenMode.ForWrite) as Table;
                 int tableRowNumber = t.NumRows;
                 int tableColNumber = t.NumColumns;
-                for (int i = 0; i <= tableRowNumber; i++)
+                for (int i = 0; i < tableRowNumber; i++)
                 {
-                    for (int j = 0; j <= tableRowNumber; j++)
+                    for (int j = 0; j + 1 < tableColNumber; j++)
                     {
                         Object Cellvalue = t.GetBlockTableRecordId(i, j, 0);
                         t.SetBlockTableRecordId(i, (j + 1), (ObjectId)Cellvalue, true);

@@ -412,6 +412,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal BlockTable Blocks { get { return (BlockTable)BlockTableId.Obj; } }
         internal ObjectId AddLayout(string name, string blockName)
         {
+            for (int n = 0; Blocks.Has(blockName); n++) blockName = BlockTableRecord.PaperSpace + n; // further paper layouts: *Paper_Space0, 1, ...
             var btr = new BlockTableRecord { Name = blockName };
             Blocks.Add(btr);
             var layouts = NamedDictionary("ACAD_LAYOUT");

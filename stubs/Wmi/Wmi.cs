@@ -132,7 +132,7 @@ namespace System.Management
                     foreach (var dir in Directory.GetDirectories("/sys/block").OrderBy(d => d))
                     {
                         string name = Path.GetFileName(dir);
-                        if (!File.Exists(dir + "/size")) continue;
+                        if (!File.Exists(dir + "/size") || !Directory.Exists(dir + "/device")) continue; // drives only, no loop or RAM devices
                         long sectors = long.Parse(Read(dir + "/size") ?? "0");
                         string model = Read(dir + "/device/model") ?? name;
                         int parts = Directory.GetDirectories(dir).Count(d => Path.GetFileName(d).StartsWith(name));
@@ -177,7 +177,7 @@ namespace System.Management
         {
             var buf = new byte[256];
             if (statvfs("/", buf) != 0) throw new ManagementException("statvfs failed");
-            // 64-bit glibc: nine 8-byte fields precede f_fsid.
+            // 64-bit glibc: eight 8-byte fields precede f_fsid.
             ulong fsid = BitConverter.ToUInt64(buf, 64);
             return ((uint)(fsid ^ (fsid >> 32))).ToString("X8");
         }
