@@ -941,6 +941,7 @@ namespace pxCommands
         [LispFunction("pxExportGAEB")]
         public void pxExportGEAB(ResultBuffer _rb)
         {
+            pxCommands.acMain.acMain._myInit();
             GAEB_StlWriter.ProjektDatenAbfrage _pdfDialog = new GAEB_StlWriter.ProjektDatenAbfrage();
             if (Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(_pdfDialog) == System.Windows.Forms.DialogResult.OK)
             {
@@ -1061,11 +1062,11 @@ namespace pxCommands
                     // + 10 are passed alongside the title as the last two values.
                     _items.Add(new GAEB_StlWriter.GAEB_Item(valStrings, (values["BENENNUNG"] + ", DN" + values["DN1"] + "(" + values["HERSTELLER"] + ")"), Convert.ToInt16(values["ANZ"]), _k, _k + 10));
                 }
-                // The output goes next to the drawing with .DWG replaced by .x81 in an uppercased
-                // path. For example C:\a\b.dwg becomes C:\A\B.x81. An unsaved drawing's name has
-                // no folder.
+                // The output goes next to the drawing with its extension replaced by .x81; the path
+                // keeps its case. For example C:\a\b.dwg becomes C:\a\b.x81. An unsaved drawing's
+                // name has no folder.
                 System.IO.FileInfo fileInfo = new System.IO.FileInfo(pxCommands.ToolMain.mInitialize._doc.Name);
-                _items.WriteTo(fileInfo.FullName.ToUpper().Replace(".DWG", ".x81"), fileInfo.Name);
+                _items.WriteTo(System.IO.Path.ChangeExtension(fileInfo.FullName, ".x81"), fileInfo.Name);
             }
             else
             {

@@ -1,15 +1,57 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 
 namespace GAEB_StlWriter
 {
     /// <summary>
-    /// Dialog für die Projektdaten der Ausschreibung.
+    /// Dialog für die Projektdaten der Ausschreibung. Mit OK bleiben die Eingaben in Projektdaten
+    /// stehen, wo GAEB_Items.WriteTo sie liest (der Dialog ist dann schon geschlossen).
     /// </summary>
     public class ProjektDatenAbfrage : Form
     {
-        public ProjektDatenAbfrage() { throw new NotImplementedException("ProjektDatenAbfrage (issue 10)"); }
+        /// <summary>Feldname und Beschriftung der Eingabefelder.</summary>
+        static readonly string[][] Felder =
+        {
+            new[] { "PROJEKT", "Projektname" }, new[] { "BEZEICHNUNG", "Bezeichnung" },
+            new[] { "AUFTRAGGEBER", "Auftraggeber" }, new[] { "DATUM", "Datum" }
+        };
+
+        /// <summary>Die zuletzt mit OK bestätigten Projektdaten (Feldname, Text).</summary>
+        public static Dictionary<string, string> Projektdaten = new Dictionary<string, string>();
+
+        public ProjektDatenAbfrage()
+        {
+            Text = "GAEB-Export: Projektdaten";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = MinimizeBox = false;
+            StartPosition = FormStartPosition.CenterScreen;
+            for (int i = 0; i < Felder.Length; i++)
+            {
+                Controls.Add(new Label { Text = Felder[i][1], Left = 12, Top = 15 + 28 * i, Width = 110 });
+                string wert;
+                if (!Projektdaten.TryGetValue(Felder[i][0], out wert))
+                    wert = Felder[i][0] == "DATUM" ? DateTime.Today.ToString("yyyy-MM-dd") : "";
+                Controls.Add(new TextBox { Name = Felder[i][0], Text = wert, Left = 130, Top = 12 + 28 * i, Width = 250 });
+            }
+            Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Left = 214, Top = 20 + 28 * Felder.Length };
+            Button abbruch = new Button { Text = "Abbrechen", DialogResult = DialogResult.Cancel, Left = 300, Top = ok.Top };
+            Controls.Add(ok);
+            Controls.Add(abbruch);
+            AcceptButton = ok;
+            CancelButton = abbruch;
+            ClientSize = new System.Drawing.Size(392, ok.Bottom + 12);
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            if (DialogResult == DialogResult.OK)
+                Projektdaten = Felder.ToDictionary(f => f[0], f => Controls[f[0]].Text.Trim());
+            base.OnFormClosing(e);
+        }
     }
 
     /// <summary>
@@ -17,9 +59,19 @@ namespace GAEB_StlWriter
     /// </summary>
     public class GAEB_Item
     {
+        public List<string> Beschreibung;
+        public string Titel;
+        public short Menge;
+        public int Nr;
+        public int Id;
+
         public GAEB_Item(List<string> _beschreibung, string _titel, short _menge, int _nr, int _id)
         {
-            throw new NotImplementedException("GAEB_Item (issue 10)");
+            Beschreibung = _beschreibung;
+            Titel = _titel;
+            Menge = _menge;
+            Nr = _nr;
+            Id = _id;
         }
     }
 
@@ -28,9 +80,53 @@ namespace GAEB_StlWriter
     /// </summary>
     public class GAEB_Items : List<GAEB_Item>
     {
+        /// <summary>GAEB DA XML 3.2, Datenaustauschphase 81 (Leistungsbeschreibung).</summary>
+        static readonly XNamespace ns = "http://www.gaeb.de/GAEB_DA_XML/DA81/3.2";
+
+        /// <summary>
+        /// Schreibt die Positionen mit den Projektdaten aus ProjektDatenAbfrage als GAEB DA XML
+        /// (X81) nach _path; der Zeichnungsname benennt das Leistungsverzeichnis.
+        /// </summary>
         public void WriteTo(string _path, string _drawingName)
         {
-            throw new NotImplementedException("GAEB_Items.WriteTo (issue 10)");
+            Dictionary<string, string> p = ProjektDatenAbfrage.Projektdaten;
+            Func<string, string> wert = k => p.ContainsKey(k) ? p[k] : "";
+            XElement itemlist = new XElement(ns + "Itemlist");
+            foreach (GAEB_Item item in this)
+            {
+                itemlist.Add(new XElement(ns + "Item", new XAttribute("RNoPart", item.Nr.ToString("D4")), new XAttribute("ID", "ID" + item.Id),
+                    new XElement(ns + "Qty", item.Menge.ToString("0.000", CultureInfo.InvariantCulture)),
+                    new XElement(ns + "QU", "Stk"),
+                    new XElement(ns + "Description", new XElement(ns + "CompleteText",
+                        new XElement(ns + "DetailTxt", new XElement(ns + "Text", item.Beschreibung.Select(Absatz))),
+                        new XElement(ns + "OutlineText", new XElement(ns + "OutlTxt", new XElement(ns + "TextOutlTxt", Absatz(item.Titel))))))));
+            }
+            XDocument doc = new XDocument(new XDeclaration("1.0", "utf-8", null),
+                new XElement(ns + "GAEB",
+                    new XElement(ns + "GAEBInfo",
+                        new XElement(ns + "Version", "3.2"),
+                        new XElement(ns + "VersDate", "2013-10"),
+                        new XElement(ns + "Date", wert("DATUM")),
+                        new XElement(ns + "Time", DateTime.Now.ToString("HH:mm:ss")),
+                        new XElement(ns + "ProgSystem", "pxCommands")),
+                    new XElement(ns + "PrjInfo",
+                        new XElement(ns + "NamePrj", wert("PROJEKT")),
+                        new XElement(ns + "LblPrj", wert("BEZEICHNUNG"))),
+                    new XElement(ns + "Award",
+                        new XElement(ns + "DP", "81"),
+                        new XElement(ns + "OWN", new XElement(ns + "Address", new XElement(ns + "Name1", wert("AUFTRAGGEBER")))),
+                        new XElement(ns + "BoQ",
+                            new XElement(ns + "BoQInfo",
+                                new XElement(ns + "Name", _drawingName),
+                                new XElement(ns + "BoQBkdn", new XElement(ns + "Type", "Item"), new XElement(ns + "Lngth", "4"))),
+                            new XElement(ns + "BoQBody", itemlist)))));
+            doc.Save(_path);
+        }
+
+        /// <summary>Ein Textabsatz im GAEB-Textformat.</summary>
+        static XElement Absatz(string _text)
+        {
+            return new XElement(ns + "p", new XElement(ns + "span", _text));
         }
     }
 }
