@@ -52,11 +52,12 @@ namespace PxTests
         public void MissingIniFileShowsTheMessageAndGivesNil()
         {
             string shown = null, result = null;
-            Dialogs.Answer(() => result = Acad.Lisp("(FENLAVIA-INI-ReadKey \"/nonexistent/x.ini\" \"A\" \"x\")"), f =>
+            Acad.OnDialog(f =>
             {
                 shown = f.Text + ": " + f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(f);
-                Dialogs.Click(f, "OK");
+                Acad.Press(f, "OK");
             });
+            result = Acad.Lisp("(FENLAVIA-INI-ReadKey \"/nonexistent/x.ini\" \"A\" \"x\")");
             Assert.Equal("CymeFen: INI-Datei nicht gefunden!", shown);
             Assert.Equal("nil", result);
         }
@@ -122,11 +123,12 @@ namespace PxTests
         public void FolderDialogShowsTheDescriptionAndGivesTheChosenFolder()
         {
             string folder = Path.GetTempPath().TrimEnd('/'), label = null, result = null;
-            Dialogs.Answer(() => result = Acad.Lisp("(FENLAVIA-File-GetFolder \"Zielordner\" " + Q(folder) + " nil)"), f =>
+            Acad.OnDialog(f =>
             {
                 label = string.Join("|", f.Controls.OfType<Label>().Select(l => l.Text));
-                Dialogs.Click(f, "OK");
+                Acad.Press(f, "OK");
             });
+            result = Acad.Lisp("(FENLAVIA-File-GetFolder \"Zielordner\" " + Q(folder) + " nil)");
             Assert.Equal("Zielordner", label);
             Assert.Equal(Q(folder), result);
         }
