@@ -861,6 +861,7 @@ namespace pxCommands
 
             if (_blkName != "")
             {
+                this.CheckOrSetLayerVorgaben();
                 using (Autodesk.AutoCAD.DatabaseServices.Transaction _trans = pxCommands.ToolMain.mInitialize._db.TransactionManager.StartTransaction())
                 {
                     // All four target layers are created before the loop, so their names and
@@ -1273,6 +1274,7 @@ namespace pxCommands
 
             Autodesk.AutoCAD.ApplicationServices.Document myDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Autodesk.AutoCAD.DatabaseServices.Database acDatabase = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
+            this.CheckOrSetLayerVorgaben();
 
             // The variable names do not match the layers. This one holds ISO-Linien and the next
             // holds Hilfspunkte, and they are passed in this order to PXBauteilDaten.

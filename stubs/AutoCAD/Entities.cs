@@ -131,10 +131,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
             double a = Math.Atan2(v.DotProduct(pl.YAxis), v.DotProduct(pl.XAxis));
             return a < 0 ? a + 2 * Math.PI : a;
         }
+        /// <summary>A mirroring matrix turns the normal round, so that the curve keeps its points.</summary>
         protected void TransformFrame(Matrix3d m)
         {
             Center = Center.TransformBy(m);
-            Normal = Normal.TransformBy(m).GetNormal();
+            Normal = Normal.TransformBy(m).GetNormal().MultiplyBy(m.IsMirroring ? -1 : 1);
             Radius = Radius * m.ScaleFactor;
         }
     }
@@ -244,7 +245,25 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Solid3d : Entity
     {
         /// <summary>A tube of radius R around a path (a line or an arc).</summary>
-        internal class Tube { public Curve Path; public double R; }
+        internal class Tube
+        {
+            public Curve Path;
+            public double R;
+            /// <summary>Inside: within R of the path, between the planes of its two ends.</summary>
+            public bool Contains(Point3d p)
+            {
+                var line = Path as Line;
+                if (line != null)
+                {
+                    double t = line.StartPoint.GetVectorTo(p).DotProduct(line.Delta) / line.Delta.DotProduct(line.Delta);
+                    return t >= 0 && t <= 1 && line.GetPointAtParameter(t * line.Length).DistanceTo(p) <= R;
+                }
+                var arc = (Arc)Path;
+                double a = arc.AngleOf(p);
+                if (a < arc.StartParam) a += 2 * Math.PI;
+                return a <= arc.EndParam && arc.At(a).DistanceTo(p) <= R;
+            }
+        }
         internal List<Tube> Tubes = new List<Tube>();
 
         public void Extrude(Region region, double height, double taperAngle)
@@ -269,7 +288,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             solid.Tubes = new List<Tube>();
         }
 
-        internal bool Contains(Point3d p) { return Tubes.Any(t => t.Path.DistanceTo(p) <= t.R); }
+        internal bool Contains(Point3d p) { return Tubes.Any(t => t.Contains(p)); }
+        internal override double DistanceTo(Point3d p) { return Contains(p) ? 0 : base.DistanceTo(p); }
 
         public override void TransformBy(Matrix3d m)
         {

@@ -208,6 +208,7 @@ namespace Autodesk.AutoCAD.Geometry
             return new Matrix3d(r);
         }
 
+        internal bool IsMirroring { get { return Det3() < 0; } }
         /// <summary>The factor by which the matrix scales lengths (uniform scaling assumed).</summary>
         internal double ScaleFactor { get { return Math.Pow(Math.Abs(Det3()), 1.0 / 3); } }
         double Det3()

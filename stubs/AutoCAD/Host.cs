@@ -119,9 +119,8 @@ namespace Autodesk.AutoCAD.Host
                 string fname = ((LispReader.Symbol)call[0]).Name;
                 var args = new List<TypedValue>();
                 foreach (var a in call.Skip(1)) LispReader.ToTypedValues(Evaluate(a), args);
-                object value;
-                if (fname.Equals("getvar", StringComparison.OrdinalIgnoreCase)) value = ApplicationServices.Core.Application.GetSystemVariable((string)call[1]);
-                else
+                object value = Evaluate(call);
+                if (value == (object)call)
                 {
                     MethodInfo m;
                     if (!functions.TryGetValue(fname, out m)) throw new MissingMethodException("no function definition: " + fname.ToUpperInvariant());
@@ -134,13 +133,14 @@ namespace Autodesk.AutoCAD.Host
             return result;
         }
 
-        /// <summary>(handent "h"), (entlast) and (quote x) are evaluated; everything else stands for itself.</summary>
+        /// <summary>(handent "h"), (entlast), (getvar "name") and (quote x) are evaluated; everything else stands for itself.</summary>
         static object Evaluate(object node)
         {
             var list = node as List<object>;
             if (list == null || list.Count == 0 || !(list[0] is LispReader.Symbol)) return node;
             string f = ((LispReader.Symbol)list[0]).Name.ToLowerInvariant();
             if (f == "quote") return list[1];
+            if (f == "getvar") return ApplicationServices.Core.Application.GetSystemVariable((string)list[1]);
             if (f == "handent")
             {
                 var o = Input.ByHandle(Doc.Database, (string)list[1]);
@@ -301,6 +301,7 @@ namespace Autodesk.AutoCAD.Host
         {
             if (v == null) return "nil";
             if (v is bool) return (bool)v ? "T" : "nil";
+            if (v is Symbol) return ((Symbol)v).Name;
             if (v is string) return "\"" + ((string)v).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
             if (v is double) return Real((double)v);
             if (v is Point3d) { var p = (Point3d)v; return "(" + Real(p.X) + " " + Real(p.Y) + " " + Real(p.Z) + ")"; }

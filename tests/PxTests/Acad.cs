@@ -19,7 +19,7 @@ namespace PxTests
 
         static Acad()
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            string dir = Path.GetDirectoryName(typeof(Acad).Assembly.Location);
             while (!Directory.Exists(Path.Combine(dir, "stubs")) && Path.GetDirectoryName(dir) != null)
                 dir = Path.GetDirectoryName(dir);
             Root = dir;
@@ -108,6 +108,9 @@ namespace PxTests
 
         static string Capture(Action action)
         {
+            // The host runs from the repository root (the settings' paths are relative to it); a
+            // folder dialog may have moved the current directory since.
+            Environment.CurrentDirectory = Root;
             TextWriter old = Console.Out;
             StringWriter sw = new StringWriter();
             Console.SetOut(sw);
