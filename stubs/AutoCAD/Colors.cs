@@ -12,7 +12,6 @@ namespace Autodesk.AutoCAD.Colors
         Color(short index) { ColorIndex = index; }
         public short ColorIndex { get; }
         public ColorMethod ColorMethod { get { return ColorIndex == 256 ? ColorMethod.ByLayer : ColorIndex == 0 ? ColorMethod.ByBlock : ColorMethod.ByAci; } }
-        public bool IsByLayer { get { return ColorIndex == 256; } }
         public static Color FromColorIndex(ColorMethod method, short colorIndex)
         {
             if (method == ColorMethod.ByLayer) colorIndex = 256;

@@ -83,13 +83,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Handle Handle { get { return new Handle(handle); } }
         public Database Database { get { return db; } }
         public bool IsErased { get; private set; }
-        public bool IsNewObject { get { return db == null; } }
         public void Erase() { Erase(true); }
         public virtual void Erase(bool erasing) { IsErased = erasing; }
         public void Close() { }
         public void Cancel() { }
         public void UpgradeOpen() { }
-        public void DowngradeOpen() { }
 
         internal void Attach(Database d, DBObject own)
         {
@@ -150,7 +148,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         readonly Stack<Transaction> open = new Stack<Transaction>();
         public Transaction StartTransaction() { var t = new Transaction(this); open.Push(t); return t; }
         public Transaction TopTransaction { get { return open.Count > 0 ? open.Peek() : null; } }
-        public int NumberOfActiveTransactions { get { return open.Count; } }
         internal void End(Transaction t) { if (open.Count > 0 && open.Peek() == t) open.Pop(); }
     }
 
@@ -164,7 +161,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) { return id.Open(mode, openErased); }
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
         public void Commit() { End(); }
-        public void Abort() { End(); }
         public void Dispose() { End(); }
         void End() { if (!ended) { ended = true; manager.End(this); } }
     }
@@ -220,9 +216,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByAci, 7);
         public string Description { get; set; } = "";
-        public bool IsFrozen { get; set; }
-        public bool IsOff { get; set; }
-        public bool IsLocked { get; set; }
     }
 
     public class BlockTableRecord : SymbolTableRecord, IEnumerable
@@ -237,7 +230,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsAnonymous { get { return !IsLayout && Name != null && Name.StartsWith("*"); } }
         public bool IsFromExternalReference { get { return false; } }
         public bool IsFromOverlayReference { get { return false; } }
-        public bool HasAttributeDefinitions { get { return entities.Any(e => !e.IsErased && e is AttributeDefinition); } }
 
         public ObjectId AppendEntity(Entity entity)
         {
@@ -360,7 +352,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (!LayoutExists(name)) throw new Runtime.Exception(ErrorStatus.KeyNotFound, "eKeyNotFound: " + name);
             Db.currentLayout = ((Layout)GetLayoutId(name).Obj).LayoutName;
         }
-        public ObjectId CreateLayout(string name) { return Db.AddLayout(name, "*Paper_Space"); }
     }
 
     public struct Extents3d
@@ -373,7 +364,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             MinPoint = new Point3d(Math.Min(MinPoint.X, p.X), Math.Min(MinPoint.Y, p.Y), Math.Min(MinPoint.Z, p.Z));
             MaxPoint = new Point3d(Math.Max(MaxPoint.X, p.X), Math.Max(MaxPoint.Y, p.Y), Math.Max(MaxPoint.Z, p.Z));
         }
-        public void AddExtents(Extents3d e) { AddPoint(e.MinPoint); AddPoint(e.MaxPoint); }
         internal static Extents3d Empty { get { var m = double.MaxValue; return new Extents3d(new Point3d(m, m, m), new Point3d(-m, -m, -m)); } }
         internal static Extents3d Of(IEnumerable<Point3d> points)
         {

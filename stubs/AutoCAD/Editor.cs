@@ -86,7 +86,6 @@ namespace Autodesk.AutoCAD.EditorInput
     public class PromptStringOptions : PromptOptions
     {
         public PromptStringOptions(string message) : base(message) { }
-        public bool AllowSpaces { get; set; }
     }
 
     public class PromptEntityOptions : PromptOptions
@@ -383,11 +382,6 @@ namespace Autodesk.AutoCAD.EditorInput
             double x0 = Math.Min(pt1.X, pt2.X), x1 = Math.Max(pt1.X, pt2.X), y0 = Math.Min(pt1.Y, pt2.Y), y1 = Math.Max(pt1.Y, pt2.Y);
             Func<Point3d, bool> inside = p => p.X >= x0 && p.X <= x1 && p.Y >= y0 && p.Y <= y1;
             return Result(CurrentSpace().entities.Where(e => !e.IsErased && inside(e.GeometricExtents.MinPoint) && inside(e.GeometricExtents.MaxPoint) && (filter == null || filter.Accepts(e))));
-        }
-
-        public PromptSelectionResult SelectAll(SelectionFilter filter)
-        {
-            return Result(CurrentSpace().entities.Where(e => !e.IsErased && (filter == null || filter.Accepts(e))));
         }
 
         static PromptSelectionResult Result(IEnumerable<Entity> entities)

@@ -19,16 +19,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string Layer { get; set; } = "0";
         public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByLayer, 256);
         public short ColorIndex { get { return Color.ColorIndex; } set { Color = Color.FromColorIndex(ColorMethod.ByAci, value); } }
-        public ObjectId LayerId
-        {
-            get
-            {
-                var lt = (LayerTable)(db ?? HostApplicationServices.WorkingDatabase).LayerTableId.Obj;
-                var r = lt.Find(Layer);
-                return r == null ? ObjectId.Null : r.ObjectId;
-            }
-        }
-        public ObjectId BlockId { get { return OwnerId; } }
         public string BlockName { get { var b = owner as BlockTableRecord; return b == null ? "" : b.Name; } }
         public void Highlight() { }
         public void Unhighlight() { }
@@ -184,28 +174,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Polyline : Curve
-    {
-        readonly List<Point2d> vertices = new List<Point2d>();
-        public void AddVertexAt(int index, Point2d point, double bulge, double startWidth, double endWidth) { vertices.Insert(index, point); }
-        public int NumberOfVertices { get { return vertices.Count; } }
-        public override Point3d StartPoint { get { return GetPointAtParameter(0); } set { throw NotApplicable(); } }
-        public override Point3d EndPoint { get { return GetPointAtParameter(EndParam); } set { throw NotApplicable(); } }
-        public override double EndParam { get { return Math.Max(0, vertices.Count - 1); } }
-        /// <summary>Straight segments only: parameter i is vertex i.</summary>
-        public override Point3d GetPointAtParameter(double value)
-        {
-            int i = Math.Min((int)Math.Floor(value), Math.Max(0, vertices.Count - 2));
-            Point2d a = vertices[i], b = vertices[Math.Min(i + 1, vertices.Count - 1)];
-            double f = value - i;
-            return new Point3d(a.X + (b.X - a.X) * f, a.Y + (b.Y - a.Y) * f, 0);
-        }
-        public override void TransformBy(Matrix3d m)
-        {
-            for (int i = 0; i < vertices.Count; i++) { var p = new Point3d(vertices[i].X, vertices[i].Y, 0).TransformBy(m); vertices[i] = new Point2d(p.X, p.Y); }
-        }
-        internal override string Describe() { return string.Join(" ", vertices); }
-    }
+    /// <summary>Declared because the plug-ins' snap callbacks test for it; nothing here creates one.</summary>
+    public abstract class Polyline : Curve { }
 
     public class DBPoint : Entity
     {
@@ -409,7 +379,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 yield return c;
             }
         }
-        public void Explode(DBObjectCollection entitySet) { foreach (var e in Placed()) entitySet.Add(e); }
         public ObjectIdCollection ExplodeToOwnerSpace()
         {
             var ids = new ObjectIdCollection();

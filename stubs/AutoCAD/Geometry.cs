@@ -50,7 +50,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static Vector3d YAxis { get { return new Vector3d(0, 1, 0); } }
         public static Vector3d ZAxis { get { return new Vector3d(0, 0, 1); } }
         public double Length { get { return Math.Sqrt(X * X + Y * Y + Z * Z); } }
-        public bool IsZeroLength() { return Length <= Tolerance.Global.EqualVector; }
         public Vector3d GetNormal()
         {
             double l = Length;
@@ -59,7 +58,6 @@ namespace Autodesk.AutoCAD.Geometry
         }
         public Vector3d Negate() { return new Vector3d(-X, -Y, -Z); }
         public Vector3d MultiplyBy(double f) { return new Vector3d(X * f, Y * f, Z * f); }
-        public Vector3d DivideBy(double f) { return new Vector3d(X / f, Y / f, Z / f); }
         public Vector3d Add(Vector3d v) { return new Vector3d(X + v.X, Y + v.Y, Z + v.Z); }
         public Vector3d Subtract(Vector3d v) { return new Vector3d(X - v.X, Y - v.Y, Z - v.Z); }
         public double DotProduct(Vector3d v) { return X * v.X + Y * v.Y + Z * v.Z; }
@@ -76,8 +74,6 @@ namespace Autodesk.AutoCAD.Geometry
             return CrossProduct(v).DotProduct(reference) < 0 ? 2 * Math.PI - a : a;
         }
         public bool IsParallelTo(Vector3d v) { return CrossProduct(v).Length <= 1e-9 * Length * v.Length; }
-        public bool IsPerpendicularTo(Vector3d v) { return Math.Abs(DotProduct(v)) <= 1e-9 * Length * v.Length; }
-        public bool IsCodirectionalTo(Vector3d v) { return IsParallelTo(v) && DotProduct(v) > 0; }
         public bool IsEqualTo(Vector3d v) { return Subtract(v).Length <= Tolerance.Global.EqualVector; }
         /// <summary>A unit vector perpendicular to this one, by the arbitrary axis rule of the drawing format.</summary>
         public Vector3d GetPerpendicularVector() { return Plane.ArbitraryXAxis(GetNormal()); }
@@ -132,12 +128,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public static Matrix3d Displacement(Vector3d v) { return FromAxes(Point3d.Origin.Add(v), Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis); }
 
-        public static Matrix3d Scaling(double f, Point3d center)
-        {
-            Vector3d c = center.GetAsVector();
-            return Displacement(c) * FromAxes(Point3d.Origin, new Vector3d(f, 0, 0), new Vector3d(0, f, 0), new Vector3d(0, 0, f)) * Displacement(c.Negate());
-        }
-
         /// <summary>Rotation by angle (radians, right-handed) about the axis through center.</summary>
         public static Matrix3d Rotation(double angle, Vector3d axis, Point3d center)
         {
@@ -179,8 +169,6 @@ namespace Autodesk.AutoCAD.Geometry
                         r[i * 4 + j] += x[i * 4 + k] * y[k * 4 + j];
             return new Matrix3d(r);
         }
-        public Matrix3d PreMultiplyBy(Matrix3d left) { return left * this; }
-        public Matrix3d PostMultiplyBy(Matrix3d right) { return this * right; }
 
         /// <summary>Gauss-Jordan inverse; throws for a singular matrix.</summary>
         public Matrix3d Inverse()

@@ -69,7 +69,6 @@ namespace Autodesk.AutoCAD.Runtime
         internal Type Type { get; }
         public string Name { get { return "AcDb" + Type.Name; } }
         public string DxfName { get { string d; return dxf.TryGetValue(Type.Name, out d) ? d : Type.Name.ToUpperInvariant(); } }
-        public bool IsDerivedFrom(RXClass other) { return other.Type.IsAssignableFrom(Type); }
         internal static RXClass Of(Type t)
         {
             lock (classes)

@@ -77,7 +77,7 @@ namespace PxTests
             BlockReference next = LastInsert();
             Assert.Equal("PXSTD_BM_100", next.Name);
             Near(free, Connections(next)[0]);
-            Assert.True(next.Normal.IsCodirectionalTo(new Vector3d(0, -1, 0)), next.Normal.ToString());
+            Assert.True(next.Normal.DotProduct(new Vector3d(0, -1, 0)) > 1 - 1e-9, next.Normal.ToString());
         }
 
         [Fact]
