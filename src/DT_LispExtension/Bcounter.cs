@@ -10,15 +10,11 @@ namespace DT_LispExtension
     {
         public Bcounter(ObjectId ownerId, string parentName, string blockName)
         {
-            OwnerId = ownerId;
             ParentName = parentName;
-            BlockName = blockName;
             Anzahl = 1;
         }
 
-        public ObjectId OwnerId { get; private set; }
         public string ParentName { get; private set; }
-        public string BlockName { get; private set; }
         public int Anzahl { get; private set; }
 
         public void CountAdd()

@@ -63,8 +63,7 @@ namespace PX.Daten
     public class Vector : Attribute
     {
         public enum VectorFor { LineLine_X, LineLine_Y, LineLine_Z, Line_X, Line_Y, Line_Z, Block_X, Block_Y, Block_Z }
-        public Vector(VectorFor vectorFor) { For = vectorFor; }
-        public VectorFor For { get; private set; }
+        public Vector(VectorFor vectorFor) { }
     }
 
     /// <summary>
@@ -74,7 +73,6 @@ namespace PX.Daten
     public class Position : Attribute
     {
         public enum PositionFor { LineLinePosition, BasePoint }
-        public Position(PositionFor positionFor) { For = positionFor; }
-        public PositionFor For { get; private set; }
+        public Position(PositionFor positionFor) { }
     }
 }
