@@ -98,7 +98,10 @@ namespace PxTests
         [Fact]
         public void MacAndIdOfThisMachine()
         {
-            Assert.Matches("^\"([0-9A-F]{2}:){5}[0-9A-F]{2}\"$", Acad.Lisp("(FENLAVIA-SYS-GetMacAdress)"));
+            // The MAC of an adapter that is up (not the loopback), "" on a machine without one.
+            var up = Directory.GetDirectories("/sys/class/net").Where(d => Path.GetFileName(d) != "lo" && File.ReadAllText(d + "/operstate").Trim() == "up")
+                              .Select(d => "\"" + File.ReadAllText(d + "/address").Trim().ToUpperInvariant() + "\"").DefaultIfEmpty("\"\"");
+            Assert.Contains(Acad.Lisp("(FENLAVIA-SYS-GetMacAdress)"), up);
             Assert.Matches("^\"([0-9A-F]{8})DT2009\\1\"$", Acad.Lisp("(FENLAVIA-SYS-GetProcessorID)"));
         }
 
@@ -107,6 +110,8 @@ namespace PxTests
         {
             string output = Acad.Run("HDDINFO");
             Assert.DoesNotContain("error", output);
+            if (!Directory.GetDirectories("/sys/block").Any(d => Directory.Exists(d + "/device")))
+                return; // a machine without disk drives lists none
             Assert.Matches("\nDeviceID -- /dev/\\w+", output);
             Assert.Matches("\nSize -- [1-9][0-9]*", output);
             Assert.Contains("\nMediaType -- ", output);
