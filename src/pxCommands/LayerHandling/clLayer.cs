@@ -54,15 +54,17 @@ namespace LayerHandling
             return Helper.MakeXRecord(new object[] { LayerName, Color, LayerDescription ?? "" });
         }
 
+        protected clLayer() { }
+
         /// <summary>
         /// Layername, Farbindex und Beschreibung aus einem Xrecord von ToXrecord.
         /// </summary>
-        internal static void FromXrecord(Xrecord xrec, out string name, out int color, out string description)
+        protected clLayer(Xrecord xrec)
         {
             TypedValue[] data = xrec.Data.AsArray();
-            name = (string)data[0].Value;
-            color = System.Convert.ToInt32(data[1].Value);
-            description = (string)data[2].Value;
+            LayerName = (string)data[0].Value;
+            Color = System.Convert.ToInt32(data[1].Value);
+            LayerDescription = (string)data[2].Value;
         }
     }
 
@@ -79,15 +81,9 @@ namespace LayerHandling
             LayerDescription = _description;
         }
 
-        internal clLeitungLayer(int _nummer, Xrecord xrec)
+        internal clLeitungLayer(int _nummer, Xrecord xrec) : base(xrec)
         {
-            string name, description;
-            int color;
-            FromXrecord(xrec, out name, out color, out description);
             PXLeitungNummer = _nummer;
-            LayerName = name;
-            Color = color;
-            LayerDescription = description;
         }
 
         public int PXLeitungNummer { get; set; }
@@ -113,15 +109,9 @@ namespace LayerHandling
             LayerDescription = "";
         }
 
-        internal clBasicLayer(string _name, Xrecord xrec)
+        internal clBasicLayer(string _name, Xrecord xrec) : base(xrec)
         {
-            string name, description;
-            int color;
-            FromXrecord(xrec, out name, out color, out description);
             Name = _name;
-            LayerName = name;
-            Color = color;
-            LayerDescription = description;
         }
 
         /// <summary>Anzeigename, unter dem der Layer gesucht wird.</summary>
