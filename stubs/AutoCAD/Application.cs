@@ -23,11 +23,20 @@ namespace Autodesk.AutoCAD.ApplicationServices
         /// <summary>The drawing's file name: a full path once opened from a file, else "DrawingN.dwg".</summary>
         public string Name { get; }
         public TransactionManager TransactionManager { get { return Database.TransactionManager; } }
+        /// <summary>Locks the document for a change from outside a command (a modeless window).</summary>
+        public DocumentLock LockDocument() { return new DocumentLock(); }
         /// <summary>Queues a command string; the stand-in has no command line to run it and only echoes it.</summary>
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)
         {
             Console.Write("\n[queued] " + command.Replace("\n", "\\n"));
         }
+    }
+
+    /// <summary>A document lock; disposing it unlocks the document.</summary>
+    public sealed class DocumentLock : IDisposable
+    {
+        internal DocumentLock() { }
+        public void Dispose() { }
     }
 
     public class DocumentCollectionEventArgs : EventArgs
@@ -154,20 +163,24 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
             if (!variables.TryGetValue(name, out v)) throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput, "eInvalidInput: " + name);
             return v;
         }
-        /// <summary>TILEMODE 1 makes the model tab current, 0 the first paper layout.</summary>
+        /// <summary>TILEMODE 1 makes the model tab current, 0 the paper layout that was current before (else the first).</summary>
         public static void SetSystemVariable(string name, object value)
         {
             variables[name] = value;
             if (name.Equals("TILEMODE", StringComparison.OrdinalIgnoreCase))
             {
                 var lm = LayoutManager.Current;
-                if (Convert.ToInt32(value) == 1) lm.SetCurrentLayout("Model");
-                else if (lm.CurrentLayout == "Model") lm.SetCurrentLayout(FirstPaperLayout());
+                var db = HostApplicationServices.WorkingDatabase;
+                if (Convert.ToInt32(value) == 1)
+                {
+                    if (lm.CurrentLayout != "Model") db.lastPaperLayout = lm.CurrentLayout;
+                    lm.SetCurrentLayout("Model");
+                }
+                else if (lm.CurrentLayout == "Model") lm.SetCurrentLayout(db.lastPaperLayout != null && lm.LayoutExists(db.lastPaperLayout) ? db.lastPaperLayout : FirstPaperLayout(db));
             }
         }
-        static string FirstPaperLayout()
+        static string FirstPaperLayout(Database db)
         {
-            var db = HostApplicationServices.WorkingDatabase;
             var dict = (DBDictionary)((DBDictionary)db.NamedObjectsDictionaryId.Obj).GetAt("ACAD_LAYOUT").Obj;
             return dict.Cast<DBDictionaryEntry>().Select(e => (Layout)e.Value.Obj).Where(l => !l.ModelType).OrderBy(l => l.TabOrder).First().LayoutName;
         }

@@ -235,6 +235,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (db == null) throw new Runtime.Exception(ErrorStatus.InvalidInput, "eNoDatabase");
             entity.Attach(db, this);
+            if (entity.layer == null) entity.layer = ((LayerTableRecord)db.Clayer.Obj).Name;
             entities.Add(entity);
             return entity.ObjectId;
         }
@@ -380,6 +381,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         long nextHandle = 0x10;
         readonly DBDictionary named;
         internal string currentLayout = "Model";
+        /// <summary>The paper layout that was current when TILEMODE last went to 1.</summary>
+        internal string lastPaperLayout;
 
         public Database(bool buildDefaultDrawing, bool noDocument)
         {

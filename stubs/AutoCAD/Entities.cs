@@ -16,7 +16,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public abstract class Entity : DBObject
     {
-        public string Layer { get; set; } = "0";
+        /// <summary>Null until the code sets it; AppendEntity then gives the current layer (CLAYER).</summary>
+        internal string layer;
+        public string Layer { get { return layer ?? "0"; } set { layer = value; } }
         public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByLayer, 256);
         public short ColorIndex { get { return Color.ColorIndex; } set { Color = Color.FromColorIndex(ColorMethod.ByAci, value); } }
         public string BlockName { get { var b = owner as BlockTableRecord; return b == null ? "" : b.Name; } }

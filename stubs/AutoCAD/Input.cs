@@ -60,7 +60,8 @@ namespace Autodesk.AutoCAD.Host
                     if (closed || !Interactive) { Console.Write("*Cancel*"); return null; }
                     Monitor.Wait(lines, 20);
                 }
-                if (System.Windows.Forms.Application.OpenForms.Count > 0) System.Windows.Forms.Application.DoEvents();
+                // The host's message loop runs while a prompt waits, as AutoCAD's does (windows, clipboard requests).
+                System.Windows.Forms.Application.DoEvents();
             }
         }
 

@@ -13,7 +13,7 @@ namespace PxTests
 
         static string FirstRun()
         {
-            Acad.NewDrawing("LINE 0,0,0 100,0,0", "CYLINDER 0,0,0 10 50");
+            Acad.NewDrawing("LINE 0,0,0 100,0,0", "CYLINDER 0,0,0 10 50", "LAYOUT Blatt2");
             Acad.OnDialog(form => Acad.Press(form, "OK"));
             return Acad.Run("pxBgToLout", "0,0", "300,150", "all", "500,500");
         }
@@ -34,7 +34,9 @@ namespace PxTests
                 "(150,25,0) (0,0,1) 0.9091", "(150,125,0) (0,0,-1) 0.9091",
                 "(250,25,0) (1,1,1) 0.5325", "(250,125,0) (-1,1,1) 0.5325", "(50,25,0) (1,-1,1) 0.5325", "(50,125,0) (-1,-1,1) 0.5325"
             }, views);
-            Assert.Contains("Layout1 (current)", list);
+            // The views lie on the layout that was current when the command started, still current.
+            Assert.Contains("\n  Layout1  page setup", list);
+            Assert.Matches("\n  Blatt2 \\(current\\) .* viewports 9", list);
             Assert.Contains("[queued] CVPORT \n[queued] 2 ", output);
             Assert.Contains("[queued] BG_0001\\n", output);
         }

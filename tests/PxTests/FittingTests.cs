@@ -36,10 +36,11 @@ namespace PxTests
         public void FittingSnapsToTheLineEndAsksTheRotationAndCarriesTheRecordsValues()
         {
             Acad.NewDrawing("LINE 0,0,0 100,0,0");
+            Acad.Lisp("(pxSelectLeitung 1)");
             string output = Draw(BM, "BM", "100.0", "100,0,0", "90");
             Assert.Contains("Drehung um die Bauteilachse: 90", output);
             string list = Acad.List();
-            Assert.Contains("INSERT  layer 0  colour BYLAYER  block PXSTD_BM_100 at (100,0,0) rotation 90 normal (1,0,0)", list);
+            Assert.Contains("INSERT  layer LTG-Vorlauf  colour BYLAYER  block PXSTD_BM_100 at (100,0,0) rotation 90 normal (1,0,0)", list);
             foreach (string att in new[] { "BENENNUNG=Bogen 90 mit Muffe", "DN1=100", "MKL=PXSTD", "DA1=114.3", "HERSTELLER=Northwind", "BESTELLNR=BM-100", "LAENGE=152.4" })
                 Assert.Contains("ATTRIB  layer 0  colour BYLAYER  " + att + "\n", list);
             Assert.Contains("3DSOLID  layer PX-3D-Geometrie  colour 8  2 tube(s)", list);

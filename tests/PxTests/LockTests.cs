@@ -46,7 +46,7 @@ namespace PxTests
             Assert.Equal(3, ms.Length);
             Assert.Contains("INSERT  layer Sonst  colour BYLAYER  block P at (200,0,0) rotation 0 normal (0,0,1)", ms);
             Assert.Contains("LINE  layer Sonst  colour BYLAYER  from (0,0,0) to (-50,-50,0)", ms);
-            Assert.Matches("INSERT  layer 0  colour BYLAYER  block \\*X\\d+ at \\(0,0,0\\).* 2 row\\(s\\) x 2 column\\(s\\)", ms.Single(l => l.Contains("row(s)")));
+            Assert.Matches("INSERT  layer Sonst  colour BYLAYER  block \\*X\\d+ at \\(0,0,0\\).* 2 row\\(s\\) x 2 column\\(s\\)", ms.Single(l => l.Contains("row(s)")));
             // The pipeline insert of P points at P's anonymous copy, kept inside the MInsert's block.
             string copy = Regex.Match(locked, "INSERT  layer LTG-Vorlauf  colour BYLAYER  block (\\*X\\d+) at \\(50,50,0\\)").Groups[1].Value;
             Assert.Equal(Block(before, "P"), Block(locked, copy));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using AcObjectExtensions;
 
@@ -119,12 +120,20 @@ namespace LayerHandling
         public ucLeitungLayerPalette()
         {
             _list.Dock = DockStyle.Fill;
-            _list.SelectedIndexChanged += (s, e) =>
-            {
-                if (_list.SelectedIndex >= 0)
-                    clLayerManagement.cmdGetSetLeitungLay(_layers[_list.SelectedIndex].PXLeitungNummer);
-            };
+            _list.SelectedIndexChanged += new EventHandler(_list_SelectedIndexChanged);
             Controls.Add(_list);
+        }
+
+        // Die Palette ist ein nicht-modales Fenster: die Zeichnung wird für die Änderung gesperrt.
+        void _list_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (_list.SelectedIndex >= 0)
+            {
+                using (DocumentLock docLock = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.LockDocument())
+                {
+                    clLayerManagement.cmdGetSetLeitungLay(_layers[_list.SelectedIndex].PXLeitungNummer);
+                }
+            }
         }
 
         /// <summary>Zeigt die Leitungsebenen der aktuellen Zeichnung.</summary>
