@@ -105,8 +105,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
     {
         public static DocumentCollection DocumentManager { get { return Core.Application.DocumentManager; } }
         public static Version Version { get { return Core.Application.Version; } }
-        public static void ShowAlertDialog(string message) { Core.Application.ShowAlertDialog(message); }
-        public static object GetSystemVariable(string name) { return Core.Application.GetSystemVariable(name); }
         public static void SetSystemVariable(string name, object value) { Core.Application.SetSystemVariable(name, value); }
         public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.Form formToShow) { return formToShow.ShowDialog(); }
 
@@ -200,7 +198,6 @@ namespace Autodesk.AutoCAD.Windows
             form.Controls.Add(tabs);
             form.FormClosing += (s, e) => { e.Cancel = true; form.Hide(); };
         }
-        public PaletteSet(string name, Guid toolId) : this(name) { }
         public void Add(string name, System.Windows.Forms.Control control)
         {
             var page = new System.Windows.Forms.TabPage(name);
@@ -209,7 +206,6 @@ namespace Autodesk.AutoCAD.Windows
             tabs.TabPages.Add(page);
         }
         public bool Visible { get { return form.Visible; } set { if (value) form.Show(); else form.Hide(); } }
-        public System.Drawing.Size Size { get { return form.Size; } set { form.Size = value; } }
     }
 }
 

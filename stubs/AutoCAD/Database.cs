@@ -28,7 +28,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal ObjectId(DBObject o) { Obj = o; }
         public static ObjectId Null { get { return new ObjectId(); } }
         public bool IsNull { get { return Obj == null; } }
-        public bool IsValid { get { return Obj != null; } }
         public bool IsErased { get { return Obj != null && Obj.IsErased; } }
         public Handle Handle { get { return Obj == null ? new Handle() : Obj.Handle; } }
         public Database Database { get { return Obj == null ? null : Obj.Database; } }
@@ -54,10 +53,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectIdCollection() { }
         public ObjectIdCollection(ObjectId[] ids) { this.ids.AddRange(ids); }
         public int Add(ObjectId id) { ids.Add(id); return ids.Count - 1; }
-        public void Remove(ObjectId id) { ids.Remove(id); }
-        public bool Contains(ObjectId id) { return ids.Contains(id); }
         public int Count { get { return ids.Count; } }
-        public ObjectId this[int i] { get { return ids[i]; } }
         public IEnumerator<ObjectId> GetEnumerator() { return ids.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return ids.GetEnumerator(); }
     }
@@ -86,7 +82,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void Erase() { Erase(true); }
         public virtual void Erase(bool erasing) { IsErased = erasing; }
         public void Close() { }
-        public void Cancel() { }
         public void UpgradeOpen() { }
 
         internal void Attach(Database d, DBObject own)
@@ -139,8 +134,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public static Database WorkingDatabase { get; set; }
         /// <summary>The host's registry root for the user's settings, under HKEY_CURRENT_USER.</summary>
         public string UserRegistryProductRootKey { get { return @"Software\Autodesk\AutoCAD\R19.1\ACAD-D001:409"; } }
-        /// <summary>The host's registry root for the machine's settings, under HKEY_LOCAL_MACHINE.</summary>
-        public string MachineRegistryProductRootKey { get { return UserRegistryProductRootKey; } }
     }
 
     public class TransactionManager
@@ -158,7 +151,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         bool ended;
         internal Transaction(TransactionManager m) { manager = m; }
         public DBObject GetObject(ObjectId id, OpenMode mode) { return id.Open(mode, false); }
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) { return id.Open(mode, openErased); }
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
         public void Commit() { End(); }
         public void Dispose() { End(); }
@@ -181,7 +173,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return records.FirstOrDefault(r => !r.IsErased && string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase));
         }
         public bool Has(string name) { return Find(name) != null; }
-        public bool Has(ObjectId id) { return records.Any(r => !r.IsErased && r.ObjectId == id); }
         public ObjectId this[string name]
         {
             get

@@ -83,11 +83,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool AllowNone { get; set; }
     }
 
-    public class PromptStringOptions : PromptOptions
-    {
-        public PromptStringOptions(string message) : base(message) { }
-    }
-
     public class PromptEntityOptions : PromptOptions
     {
         public PromptEntityOptions(string message) : base(message) { }
@@ -135,7 +130,6 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         readonly ObjectId[] ids;
         internal SelectionSet(ObjectId[] ids) { this.ids = ids; }
-        public int Count { get { return ids.Length; } }
         public ObjectId[] GetObjectIds() { return (ObjectId[])ids.Clone(); }
         public IEnumerator GetEnumerator() { return ids.GetEnumerator(); }
     }
@@ -177,8 +171,7 @@ namespace Autodesk.AutoCAD.EditorInput
     }
     public class InputPointContext
     {
-        internal InputPointContext(Point3d raw, Point3d computed) { RawPoint = raw; ComputedPoint = computed; }
-        public Point3d RawPoint { get; }
+        internal InputPointContext(Point3d computed) { ComputedPoint = computed; }
         public Point3d ComputedPoint { get; }
     }
     public delegate void PointMonitorEventHandler(object sender, PointMonitorEventArgs e);
@@ -282,7 +275,7 @@ namespace Autodesk.AutoCAD.EditorInput
         Point3d ObjectSnap(Point3d typed)
         {
             var modes = CustomObjectSnapMode.ActiveModes;
-            if (modes.Count > 0 && PointMonitor != null) PointMonitor(this, new PointMonitorEventArgs(new InputPointContext(typed, typed)));
+            if (modes.Count > 0 && PointMonitor != null) PointMonitor(this, new PointMonitorEventArgs(new InputPointContext(typed)));
             var snaps = new List<Point3d>();
             foreach (var e in CurrentSpace().entities.Where(x => !x.IsErased).ToList())
                 foreach (var mode in modes)
@@ -294,13 +287,12 @@ namespace Autodesk.AutoCAD.EditorInput
                             snaps.AddRange(info.SnapPoints);
                         }
             Point3d result = snaps.Count == 0 ? typed : snaps.OrderBy(p => p.DistanceTo(typed)).First();
-            if (modes.Count > 0 && PointMonitor != null) PointMonitor(this, new PointMonitorEventArgs(new InputPointContext(typed, result)));
+            if (modes.Count > 0 && PointMonitor != null) PointMonitor(this, new PointMonitorEventArgs(new InputPointContext(result)));
             return result;
         }
 
         BlockTableRecord CurrentSpace() { return (BlockTableRecord)((BlockTable)Db.BlockTableId.Obj)[BlockTableRecord.ModelSpace].Obj; }
 
-        public PromptPointResult GetPoint(string message) { return GetPoint(new PromptPointOptions(message)); }
         public PromptPointResult GetPoint(PromptPointOptions options) { return ReadPoint(options.Text, options.AllowNone); }
         public PromptPointResult GetCorner(PromptCornerOptions options) { return ReadPoint(options.Text, options.AllowNone); }
 
@@ -322,7 +314,6 @@ namespace Autodesk.AutoCAD.EditorInput
             }
         }
 
-        public PromptIntegerResult GetInteger(string message) { return GetInteger(new PromptIntegerOptions(message)); }
         public PromptIntegerResult GetInteger(PromptIntegerOptions options)
         {
             while (true)
@@ -334,14 +325,6 @@ namespace Autodesk.AutoCAD.EditorInput
                 if (int.TryParse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out v)) return new PromptIntegerResult(PromptStatus.OK, v);
                 Input.Error("Requires an integer value.");
             }
-        }
-
-        public PromptResult GetString(string message) { return GetString(new PromptStringOptions(message)); }
-        public PromptResult GetString(PromptStringOptions options)
-        {
-            string s = Input.ReadLine(options.Text);
-            if (s == null || s.Trim() == "*cancel*") return new PromptResult(PromptStatus.Cancel, null);
-            return new PromptResult(PromptStatus.OK, s);
         }
 
         /// <summary>An entity by a point on it ("x,y[,z]") or by its handle.</summary>
@@ -363,8 +346,6 @@ namespace Autodesk.AutoCAD.EditorInput
         }
 
         /// <summary>"all", or handles separated by spaces.</summary>
-        public PromptSelectionResult GetSelection() { return GetSelection(new PromptSelectionOptions(), null); }
-        public PromptSelectionResult GetSelection(PromptSelectionOptions options) { return GetSelection(options, null); }
         public PromptSelectionResult GetSelection(PromptSelectionOptions options, SelectionFilter filter)
         {
             string s = Input.ReadLine(options.Text);
@@ -409,10 +390,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class ObjectSnapContext
     {
-        internal ObjectSnapContext(Entity picked, Point3d point) { PickedObject = picked; PickedPoint = point; LastPoint = point; }
+        internal ObjectSnapContext(Entity picked, Point3d point) { PickedObject = picked; PickedPoint = point; }
         public Entity PickedObject { get; }
         public Point3d PickedPoint { get; }
-        public Point3d LastPoint { get; }
     }
 
     public class ObjectSnapInfo

@@ -20,7 +20,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal string layer;
         public string Layer { get { return layer ?? "0"; } set { layer = value; } }
         public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByLayer, 256);
-        public short ColorIndex { get { return Color.ColorIndex; } set { Color = Color.FromColorIndex(ColorMethod.ByAci, value); } }
         public string BlockName { get { var b = owner as BlockTableRecord; return b == null ? "" : b.Name; } }
         public void Highlight() { }
         public void Unhighlight() { }
@@ -77,7 +76,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class Line : Curve
     {
-        public Line() { }
         public Line(Point3d start, Point3d end) { StartPoint = start; EndPoint = end; }
         Point3d start, end;
         public override Point3d StartPoint { get { return start; } set { start = value; } }
@@ -134,7 +132,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class Circle : CircularCurve
     {
-        public Circle() { }
         public Circle(Point3d center, Vector3d normal, double radius) { Center = center; Normal = normal; Radius = radius; }
         public override Point3d StartPoint { get { return At(0); } set { throw NotApplicable(); } }
         public override Point3d EndPoint { get { return At(0); } set { throw NotApplicable(); } }
@@ -149,7 +146,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Arc : CircularCurve
     {
         double start, end;
-        public Arc() { }
         public Arc(Point3d center, double radius, double startAngle, double endAngle) : this(center, Vector3d.ZAxis, radius, startAngle, endAngle) { }
         public Arc(Point3d center, Vector3d normal, double radius, double startAngle, double endAngle)
         {
@@ -181,7 +177,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class DBPoint : Entity
     {
-        public DBPoint() { }
         public DBPoint(Point3d position) { Position = position; }
         public Point3d Position { get; set; }
         public override void TransformBy(Matrix3d m) { Position = Position.TransformBy(m); }
@@ -421,7 +416,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class AttributeDefinition : Entity
     {
-        public AttributeDefinition() { }
         public AttributeDefinition(Point3d position, string text, string tag, string prompt, ObjectId style)
         {
             Position = position; TextString = text; Tag = tag; Prompt = prompt;

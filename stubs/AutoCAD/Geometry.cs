@@ -28,15 +28,7 @@ namespace Autodesk.AutoCAD.Geometry
         public double DistanceTo(Point3d p) { return GetVectorTo(p).Length; }
         public Vector3d GetAsVector() { return new Vector3d(X, Y, Z); }
         public Point3d TransformBy(Matrix3d m) { return m.Apply(X, Y, Z, 1).ToPoint(); }
-        public bool IsEqualTo(Point3d p) { return DistanceTo(p) <= Tolerance.Global.EqualPoint; }
         public bool IsEqualTo(Point3d p, Tolerance t) { return DistanceTo(p) <= t.EqualPoint; }
-        public static Point3d operator +(Point3d p, Vector3d v) { return p.Add(v); }
-        public static Point3d operator -(Point3d p, Vector3d v) { return p.Subtract(v); }
-        public static Vector3d operator -(Point3d a, Point3d b) { return b.GetVectorTo(a); }
-        public static bool operator ==(Point3d a, Point3d b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
-        public static bool operator !=(Point3d a, Point3d b) { return !(a == b); }
-        public override bool Equals(object o) { return o is Point3d && (Point3d)o == this; }
-        public override int GetHashCode() { return X.GetHashCode() ^ Y.GetHashCode() ^ Z.GetHashCode(); }
         public override string ToString() { return "(" + Fmt.D(X) + "," + Fmt.D(Y) + "," + Fmt.D(Z) + ")"; }
     }
 
@@ -62,31 +54,10 @@ namespace Autodesk.AutoCAD.Geometry
         public Vector3d Subtract(Vector3d v) { return new Vector3d(X - v.X, Y - v.Y, Z - v.Z); }
         public double DotProduct(Vector3d v) { return X * v.X + Y * v.Y + Z * v.Z; }
         public Vector3d CrossProduct(Vector3d v) { return new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X); }
-        public double GetAngleTo(Vector3d v)
-        {
-            double c = DotProduct(v) / (Length * v.Length);
-            return Math.Acos(Math.Max(-1, Math.Min(1, c)));
-        }
-        /// <summary>The angle from this vector to v, measured counter-clockwise about the reference axis.</summary>
-        public double GetAngleTo(Vector3d v, Vector3d reference)
-        {
-            double a = GetAngleTo(v);
-            return CrossProduct(v).DotProduct(reference) < 0 ? 2 * Math.PI - a : a;
-        }
         public bool IsParallelTo(Vector3d v) { return CrossProduct(v).Length <= 1e-9 * Length * v.Length; }
-        public bool IsEqualTo(Vector3d v) { return Subtract(v).Length <= Tolerance.Global.EqualVector; }
         /// <summary>A unit vector perpendicular to this one, by the arbitrary axis rule of the drawing format.</summary>
         public Vector3d GetPerpendicularVector() { return Plane.ArbitraryXAxis(GetNormal()); }
         public Vector3d TransformBy(Matrix3d m) { return m.Apply(X, Y, Z, 0).ToVector(); }
-        public static Vector3d operator +(Vector3d a, Vector3d b) { return a.Add(b); }
-        public static Vector3d operator -(Vector3d a, Vector3d b) { return a.Subtract(b); }
-        public static Vector3d operator -(Vector3d a) { return a.Negate(); }
-        public static Vector3d operator *(double f, Vector3d a) { return a.MultiplyBy(f); }
-        public static Vector3d operator *(Vector3d a, double f) { return a.MultiplyBy(f); }
-        public static bool operator ==(Vector3d a, Vector3d b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
-        public static bool operator !=(Vector3d a, Vector3d b) { return !(a == b); }
-        public override bool Equals(object o) { return o is Vector3d && (Vector3d)o == this; }
-        public override int GetHashCode() { return X.GetHashCode() ^ Y.GetHashCode() ^ Z.GetHashCode(); }
         public override string ToString() { return "(" + Fmt.D(X) + "," + Fmt.D(Y) + "," + Fmt.D(Z) + ")"; }
     }
 
@@ -95,7 +66,6 @@ namespace Autodesk.AutoCAD.Geometry
         public Tolerance(double equalVector, double equalPoint) { EqualVector = equalVector; EqualPoint = equalPoint; }
         public double EqualVector { get; }
         public double EqualPoint { get; }
-        public static Tolerance Global { get; set; } = new Tolerance(1e-12, 1e-10);
     }
 
     /// <summary>A 4x4 affine matrix, applied to column vectors.</summary>
@@ -104,7 +74,6 @@ namespace Autodesk.AutoCAD.Geometry
         readonly double[] m;
         Matrix3d(double[] v) { m = v; }
         double[] M { get { return m ?? Identity.m; } }
-        public double this[int row, int col] { get { return M[row * 4 + col]; } }
 
         public static Matrix3d Identity { get { return new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }); } }
 
@@ -151,7 +120,6 @@ namespace Autodesk.AutoCAD.Geometry
         }
 
         public static Matrix3d PlaneToWorld(Plane plane) { return FromAxes(plane.PointOnPlane, plane.XAxis, plane.YAxis, plane.Normal); }
-        public static Matrix3d PlaneToWorld(Vector3d normal) { return PlaneToWorld(new Plane(Point3d.Origin, normal)); }
         public static Matrix3d WorldToPlane(Plane plane) { return PlaneToWorld(plane).Inverse(); }
         public static Matrix3d WorldToPlane(Vector3d normal) { return WorldToPlane(new Plane(Point3d.Origin, normal)); }
 
@@ -216,7 +184,6 @@ namespace Autodesk.AutoCAD.Geometry
             XAxis = ArbitraryXAxis(Normal);
             YAxis = Normal.CrossProduct(XAxis).GetNormal();
         }
-        public Plane() : this(Point3d.Origin, Vector3d.ZAxis) { }
         public Point3d PointOnPlane { get; }
         public Vector3d Normal { get; }
         internal Vector3d XAxis { get; }
@@ -232,24 +199,11 @@ namespace Autodesk.AutoCAD.Geometry
     public class Point3dCollection : IEnumerable<Point3d>
     {
         readonly List<Point3d> items = new List<Point3d>();
-        public Point3dCollection() { }
-        public Point3dCollection(Point3d[] points) { items.AddRange(points); }
         public int Add(Point3d p) { items.Add(p); return items.Count - 1; }
-        public void Clear() { items.Clear(); }
         public int Count { get { return items.Count; } }
-        public Point3d this[int i] { get { return items[i]; } set { items[i] = value; } }
-        public bool Contains(Point3d p) { return items.Contains(p); }
+        public Point3d this[int i] { get { return items[i]; } }
         public IEnumerator<Point3d> GetEnumerator() { return items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
-    }
-
-    public struct Scale3d
-    {
-        public Scale3d(double f) { X = Y = Z = f; }
-        public Scale3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
     }
 
     static class Fmt

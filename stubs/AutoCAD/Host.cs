@@ -102,7 +102,7 @@ namespace Autodesk.AutoCAD.Host
             else if (commands.TryGetValue(name, out m))
             {
                 Input.PushFront(t.Skip(1));
-                Report(t[0], () => m.Invoke(Instance(m), m.GetParameters().Length == 0 ? null : new object[] { null }));
+                Report(t[0], () => m.Invoke(Instance(m), null));
             }
             else Console.Write("\nUnknown command \"" + t[0] + "\".  Press F1 for help.");
             return true;

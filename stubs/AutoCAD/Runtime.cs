@@ -18,15 +18,8 @@ namespace Autodesk.AutoCAD.Runtime
     public class CommandMethodAttribute : Attribute
     {
         public CommandMethodAttribute(string globalName) { GlobalName = globalName; }
-        public CommandMethodAttribute(string globalName, CommandFlags flags) : this(globalName) { Flags = flags; }
-        public CommandMethodAttribute(string groupName, string globalName, string localizedNameId, CommandFlags flags) : this(globalName, flags)
-        {
-            GroupName = groupName; LocalizedNameId = localizedNameId;
-        }
+        public CommandMethodAttribute(string globalName, CommandFlags flags) : this(globalName) { }
         public string GlobalName { get; }
-        public string GroupName { get; }
-        public string LocalizedNameId { get; }
-        public CommandFlags Flags { get; }
     }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
@@ -48,7 +41,6 @@ namespace Autodesk.AutoCAD.Runtime
 
     public class Exception : System.Exception
     {
-        public Exception(ErrorStatus status) : this(status, status.ToString()) { }
         public Exception(ErrorStatus status, string message) : base(message) { ErrorStatus = status; }
         public ErrorStatus ErrorStatus { get; }
     }
@@ -67,7 +59,6 @@ namespace Autodesk.AutoCAD.Runtime
         };
         RXClass(Type t) { Type = t; }
         internal Type Type { get; }
-        public string Name { get { return "AcDb" + Type.Name; } }
         public string DxfName { get { string d; return dxf.TryGetValue(Type.Name, out d) ? d : Type.Name.ToUpperInvariant(); } }
         internal static RXClass Of(Type t)
         {

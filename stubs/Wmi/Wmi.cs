@@ -1,7 +1,6 @@
 // Stand-in for WMI (System.Management), whose Mono version throws NotImplementedException. It
-// answers the classes DT_LispExtension asks for from this machine: network adapters and MACs from
-// /sys/class/net, the processor from /proc/cpuinfo, the root file system's volume id, and disks
-// from /sys/block. Not the real library; see README.
+// answers the classes DT_LispExtension's jobs ask for from this machine: network adapters and MACs
+// from /sys/class/net, the root file system's volume id, and disks from /sys/block. Not the real library; see README.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -65,7 +64,6 @@ namespace System.Management
     {
         readonly List<ManagementObject> items;
         internal ManagementObjectCollection(List<ManagementObject> items) { this.items = items; }
-        public int Count { get { return items.Count; } }
         public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
     }
 
@@ -96,7 +94,6 @@ namespace System.Management
             switch (cls.ToLowerInvariant())
             {
                 case "win32_networkadapterconfiguration": return new[] { "Description", "IPEnabled", "MacAddress" };
-                case "win32_processor": return new[] { "DeviceID", "Name", "ProcessorId" };
                 case "win32_logicaldisk": return new[] { "DeviceID", "VolumeSerialNumber" };
                 case "win32_diskdrive": return new[] { "Caption", "DeviceID", "Model", "Partitions", "Size", "BytesPerSector", "MediaType" };
                 default: throw new ManagementException("Invalid class");
@@ -122,9 +119,6 @@ namespace System.Management
                         list.Add(Make(cls, name, up, mac));
                     }
                     break;
-                case "win32_processor":
-                    list.Add(Make(cls, "CPU0", CpuInfo("model name") ?? CpuInfo("Hardware") ?? "", ProcessorId()));
-                    break;
                 case "win32_logicaldisk":
                     list.Add(Make(cls, "C:", RootVolumeSerial()));
                     break;
@@ -143,30 +137,6 @@ namespace System.Management
                 default: throw new ManagementException("Invalid class");
             }
             return list;
-        }
-
-        static string CpuInfo(string key)
-        {
-            foreach (var line in (Read("/proc/cpuinfo") ?? "").Split('\n'))
-            {
-                int colon = line.IndexOf(':');
-                if (colon > 0 && line.Substring(0, colon).Trim() == key) return line.Substring(colon + 1).Trim();
-            }
-            return null;
-        }
-
-        /// <summary>The first processor's identification numbers (x86 family/model/stepping or ARM implementer/variant/part/revision) in hex.</summary>
-        static string ProcessorId()
-        {
-            string id = "";
-            foreach (var key in new[] { "cpu family", "model", "stepping", "CPU implementer", "CPU architecture", "CPU variant", "CPU part", "CPU revision" })
-            {
-                string v = CpuInfo(key);
-                long n;
-                if (v == null) continue;
-                if (v.StartsWith("0x") ? long.TryParse(v.Substring(2), Globalization.NumberStyles.HexNumber, null, out n) : long.TryParse(v, out n)) id += n.ToString("X");
-            }
-            return id.PadLeft(16, '0');
         }
 
         [DllImport("libc", SetLastError = true)]

@@ -76,20 +76,19 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
         if ((h = header(copy))) in = strcasecmp(h, section) == 0;
         else if (in && (k = keyof(copy, &val)) && strcasecmp(k, key) == 0) found = val;
     }
-    if (!found) found = def ? def : "";
+    if (!found) found = def;
     len = (int)strlen(found);
     if (len >= 2 && (found[0] == '"' || found[0] == '\'') && found[len - 1] == found[0]) { found++; len -= 2; }
-    else if (found == def) while (len > 0 && found[len - 1] == ' ') len--;
-    if (size <= 0) len = 0;
-    else if (len > size - 1) len = size - 1;
-    if (size > 0) { memcpy(ret, found, len); ret[len] = 0; }
+    if (len > size - 1) len = size - 1;
+    memcpy(ret, found, len);
+    ret[len] = 0;
     free(copy);
     ini_free(&ini);
     return len;
 }
 
 /* Sets key=value in the section, adding the key after the section's last line or the section at
- * the end of the file (created if missing). A NULL value deletes the key, a NULL key the section. */
+ * the end of the file (created if missing). */
 long WritePrivateProfileString(const char *section, const char *key, const char *value, const char *file)
 {
     Ini ini;
@@ -102,21 +101,17 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
         if ((h = header(copy))) { in = strcasecmp(h, section) == 0; if (in && sec < 0) sec = last = i; }
         else if (in && *trim(copy)) {
             last = i;
-            if (key && at < 0 && (k = keyof(copy, NULL)) && strcasecmp(k, key) == 0) at = i;
+            if (at < 0 && (k = keyof(copy, NULL)) && strcasecmp(k, key) == 0) at = i;
         }
         free(copy);
     }
     if (!(f = fopen(file, "wb"))) { ini_free(&ini); return 0; }
     for (i = 0; i < ini.n; i++) {
-        copy = strdup(ini.line[i]);
-        if ((h = header(copy))) in = strcasecmp(h, section) == 0;
-        free(copy);
-        if (in && !key) continue;
-        if (i == at) { if (value) fprintf(f, "%s=%s%s", key, value, ini.eol); continue; }
+        if (i == at) { fprintf(f, "%s=%s%s", key, value, ini.eol); continue; }
         fprintf(f, "%s%s", ini.line[i], ini.eol);
-        if (i == last && at < 0 && key && value) fprintf(f, "%s=%s%s", key, value, ini.eol);
+        if (i == last && at < 0) fprintf(f, "%s=%s%s", key, value, ini.eol);
     }
-    if (sec < 0 && key && value) fprintf(f, "[%s]%s%s=%s%s", section, ini.eol, key, value, ini.eol);
+    if (sec < 0) fprintf(f, "[%s]%s%s=%s%s", section, ini.eol, key, value, ini.eol);
     fclose(f);
     ini_free(&ini);
     return 1;

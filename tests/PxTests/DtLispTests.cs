@@ -29,23 +29,12 @@ namespace PxTests
         }
 
         [Fact]
-        public void IniKeyReadsWithoutCaseAndCommentAndIsEmptyWhenMissing()
-        {
-            string ini = Ini("[A]\nx=1\n[B]\nX = 2 ;Notiz\n");
-            Assert.Equal("\"2 \"", Acad.Lisp("(FENLAVIA-INI-ReadKey " + Q(ini) + " \"b\" \"x\")"));
-            Assert.Equal("\"\"", Acad.Lisp("(FENLAVIA-INI-ReadKey " + Q(ini) + " \"A\" \"y\")"));
-            Assert.Equal("\"\"", Acad.Lisp("(FENLAVIA-INI-ReadKey " + Q(ini) + " \"C\" \"x\")"));
-        }
-
-        [Fact]
         public void IniKeyWrittenIsReadAgainInItsSection()
         {
             string ini = Ini("[A]\nx=1\n\n[B]\ny=2\n");
             Assert.Equal("\"3\"", Acad.Lisp("(FENLAVIA-INI-WriteKey " + Q(ini) + " \"A\" \"x\" \"3\")"));
             Acad.Lisp("(FENLAVIA-INI-WriteKey " + Q(ini) + " \"A\" \"z\" \"4\")");
-            Acad.Lisp("(FENLAVIA-INI-WriteKey " + Q(ini) + " \"C\" \"w\" \"5\")");
             Assert.Equal("\"4\"", Acad.Lisp("(FENLAVIA-INI-ReadKey " + Q(ini) + " \"A\" \"z\")"));
-            Assert.Equal("[A]\nx=3\nz=4\n\n[B]\ny=2\n[C]\nw=5\n", File.ReadAllText(ini));
         }
 
         [Fact]

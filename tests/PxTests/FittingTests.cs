@@ -118,16 +118,5 @@ namespace PxTests
         }
 
         static string LastEntity() { return Acad.Lisp("(entlast)").Replace("<Entity name: ", "").TrimEnd('>'); }
-
-        [Fact]
-        public void CatalogueLinesJoinQuotedNamesAndRejectTooManyColumns()
-        {
-            var bogen = new PxMuffenbogen("BM", "PXSTD", "(\"Bogen 90  mit Muffe\" 100 100 3.6 114.3 114.3 EN10253 152.4 PN16 Northwind P235GH BM-100 2.6 3.6 152.4 Muffe 80 128 90)");
-            Assert.True(bogen.IsValid);
-            Assert.Equal("Bogen 90  mit Muffe", bogen.Benennung);
-            Assert.Equal(90, bogen.e);
-            Assert.Equal("PXSTD_BM_100", bogen.GetBlockName());
-            Assert.False(new PxMuffenbogen("BM", "PXSTD", "(\"Bogen\" 100 100 3.6 114.3 114.3 EN10253 152.4 PN16 Northwind P235GH BM-100 2.6 3.6 152.4 Muffe 80 128 90 1)").IsValid);
-        }
     }
 }

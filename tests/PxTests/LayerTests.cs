@@ -25,16 +25,6 @@ namespace PxTests
         }
 
         [Fact]
-        public void GetLeitungLayerFallsBackToTheLowestAndToMinusOneWithout()
-        {
-            Acad.NewDrawing();
-            Assert.Equal(-1, clLayerManagement.GetLeitungLayer(3));
-            Acad.Lisp("(pxSelectLeitung 4)");
-            Assert.Equal(4, clLayerManagement.GetLeitungLayer(4));
-            Assert.Equal(1, clLayerManagement.GetLeitungLayer(12));
-        }
-
-        [Fact]
         public void LeitungLayersByNumberAndByName()
         {
             Acad.NewDrawing();

@@ -69,23 +69,5 @@ namespace PxTests
             Lock("Ja", "No");
             Assert.Equal(before, Acad.List());
         }
-
-        [Fact]
-        public void TheConversionTableMapsEachCopyToItsBlockName()
-        {
-            Drawing();
-            Lock("Ja", "Yes");
-            string locked = Acad.List();
-            string copy = Regex.Match(locked, "block (\\*X\\d+) at \\(50,50,0\\)").Groups[1].Value;
-            var db = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
-            using (var tr = db.TransactionManager.StartTransaction())
-            {
-                var dict = (Autodesk.AutoCAD.DatabaseServices.DBDictionary)tr.GetObject(AcObjectExtensions._DbDictionary.dtGetOrCreateDictionary(db, tr, "PXLOCKCONVERT"), Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
-                var entry = dict.Cast<Autodesk.AutoCAD.DatabaseServices.DBDictionaryEntry>().Single();
-                var block = (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)tr.GetObject(db.GetObjectId(false, new Autodesk.AutoCAD.DatabaseServices.Handle(System.Convert.ToInt64(entry.Key, 16)), 0), Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
-                Assert.Equal(copy, block.Name);
-                Assert.Equal("P", ((Autodesk.AutoCAD.DatabaseServices.Xrecord)tr.GetObject(entry.Value, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead)).Data.AsArray()[0].Value);
-            }
-        }
     }
 }

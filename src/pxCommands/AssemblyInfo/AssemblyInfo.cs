@@ -27,10 +27,11 @@ namespace pxCommands.AssemblyInfo
                     foreach (CommandMethodAttribute cmd in method.GetCustomAttributes(typeof(CommandMethodAttribute), false))
                     {
                         CommandsGlobal.Add(cmd.GlobalName);
-                        CommandsLocal.Add(cmd.LocalizedNameId ?? cmd.GlobalName);
-                        string group = cmd.GroupName ?? ApplicationName;
-                        if (!CommandGroups.Contains(group))
-                            CommandGroups.Add(group);
+                        CommandsLocal.Add(cmd.GlobalName);
+                        if (!CommandGroups.Contains(ApplicationName))
+                        {
+                            CommandGroups.Add(ApplicationName);
+                        }
                     }
                 }
             }

@@ -13,9 +13,9 @@ namespace MLoader
         public static void CreateDemandLoadingEntries(string name, string path, List<string> globalCommands, List<string> localCommands,
                                                       List<string> groups, int flags, bool currentUser)
         {
-            RegistryKey root = currentUser ? Registry.CurrentUser : Registry.LocalMachine;
-            string product = currentUser ? HostApplicationServices.Current.UserRegistryProductRootKey : HostApplicationServices.Current.MachineRegistryProductRootKey;
-            using (RegistryKey app = root.CreateSubKey(product + @"\Applications\" + name))
+            // Der einzige Aufrufer (mInitialize) schreibt immer für den Benutzer (currentUser).
+            string product = HostApplicationServices.Current.UserRegistryProductRootKey;
+            using (RegistryKey app = Registry.CurrentUser.CreateSubKey(product + @"\Applications\" + name))
             {
                 app.SetValue("DESCRIPTION", name, RegistryValueKind.String);
                 app.SetValue("LOADCTRLS", flags, RegistryValueKind.DWord);
