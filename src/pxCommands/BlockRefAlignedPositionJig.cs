@@ -22,7 +22,9 @@ namespace pxCommands
             this._daten = _daten;
             // Füllt den Block mit dem Bauteil, das die Filter von InsertJig bestimmen (der Wert zählt nicht).
             if (_daten != null)
+            {
                 _daten.SetBlockEntsByDN1(0);
+            }
         }
 
         Point3d BasisPunkt { get { return _daten == null ? Point3d.Origin : _daten.BasePoint; } }
@@ -33,7 +35,9 @@ namespace pxCommands
             opt.UserInputControls = UserInputControls.Accept3dCoordinates;
             PromptPointResult res = prompts.AcquirePoint(opt);
             if (res.Status != PromptStatus.OK)
+            {
                 return SamplerStatus.Cancel;
+            }
             _punkt = res.Value;
             return SamplerStatus.OK;
         }
@@ -60,7 +64,9 @@ namespace pxCommands
             }
             SnapPXBauteilResult bauteil = snap as SnapPXBauteilResult;
             if (bauteil != null)
+            {
                 _daten.SetBlockEntsByDN1(bauteil.Bauteil.AttributeCollection);
+            }
             // Anschluss 1 an den Fangpunkt, die Bauteilachse (Block_Z) in Richtung Target.
             Vector3d x = snap.Target.GetPerpendicularVector();
             br.BlockTransform = Matrix3d.AlignCoordinateSystem(_daten.BasePoint, _daten.Block_X, _daten.Block_Y, _daten.Block_Z,

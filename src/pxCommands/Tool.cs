@@ -351,8 +351,14 @@ namespace pxCommands
                         MInsertBlock minsert = (MInsertBlock)ent;
                         // Rows or columns at zero spacing are identical copies (the lock stacks four),
                         // so only one of them comes back.
-                        if (minsert.RowSpacing == 0) minsert.Rows = 1;
-                        if (minsert.ColumnSpacing == 0) minsert.Columns = 1;
+                        if (minsert.RowSpacing == 0)
+                        {
+                            minsert.Rows = 1;
+                        }
+                        if (minsert.ColumnSpacing == 0)
+                        {
+                            minsert.Columns = 1;
+                        }
                         minsert.ExplodeToOwnerSpace();
                         ent.Erase();
                     }

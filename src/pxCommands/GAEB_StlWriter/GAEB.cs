@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
 
@@ -31,14 +30,35 @@ namespace GAEB_StlWriter
             StartPosition = FormStartPosition.CenterScreen;
             for (int i = 0; i < Felder.Length; i++)
             {
-                Controls.Add(new Label { Text = Felder[i][1], Left = 12, Top = 15 + 28 * i, Width = 110 });
+                Label label = new Label();
+                label.Text = Felder[i][1];
+                label.Left = 12;
+                label.Top = 15 + 28 * i;
+                label.Width = 110;
+                Controls.Add(label);
                 string wert;
                 if (!Projektdaten.TryGetValue(Felder[i][0], out wert))
+                {
                     wert = Felder[i][0] == "DATUM" ? DateTime.Today.ToString("yyyy-MM-dd") : "";
-                Controls.Add(new TextBox { Name = Felder[i][0], Text = wert, Left = 130, Top = 12 + 28 * i, Width = 250 });
+                }
+                TextBox feld = new TextBox();
+                feld.Name = Felder[i][0];
+                feld.Text = wert;
+                feld.Left = 130;
+                feld.Top = 12 + 28 * i;
+                feld.Width = 250;
+                Controls.Add(feld);
             }
-            Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Left = 214, Top = 20 + 28 * Felder.Length };
-            Button abbruch = new Button { Text = "Abbrechen", DialogResult = DialogResult.Cancel, Left = 300, Top = ok.Top };
+            Button ok = new Button();
+            ok.Text = "OK";
+            ok.DialogResult = DialogResult.OK;
+            ok.Left = 214;
+            ok.Top = 20 + 28 * Felder.Length;
+            Button abbruch = new Button();
+            abbruch.Text = "Abbrechen";
+            abbruch.DialogResult = DialogResult.Cancel;
+            abbruch.Left = 300;
+            abbruch.Top = ok.Top;
             Controls.Add(ok);
             Controls.Add(abbruch);
             AcceptButton = ok;
@@ -49,7 +69,14 @@ namespace GAEB_StlWriter
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             if (DialogResult == DialogResult.OK)
-                Projektdaten = Felder.ToDictionary(f => f[0], f => Controls[f[0]].Text.Trim());
+            {
+                Dictionary<string, string> daten = new Dictionary<string, string>();
+                foreach (string[] f in Felder)
+                {
+                    daten.Add(f[0], Controls[f[0]].Text.Trim());
+                }
+                Projektdaten = daten;
+            }
             base.OnFormClosing(e);
         }
     }
@@ -90,15 +117,19 @@ namespace GAEB_StlWriter
         public void WriteTo(string _path, string _drawingName)
         {
             Dictionary<string, string> p = ProjektDatenAbfrage.Projektdaten;
-            Func<string, string> wert = k => p.ContainsKey(k) ? p[k] : "";
             XElement itemlist = new XElement(ns + "Itemlist");
             foreach (GAEB_Item item in this)
             {
+                XElement text = new XElement(ns + "Text");
+                foreach (string zeile in item.Beschreibung)
+                {
+                    text.Add(Absatz(zeile));
+                }
                 itemlist.Add(new XElement(ns + "Item", new XAttribute("RNoPart", item.Nr.ToString("D4")), new XAttribute("ID", "ID" + item.Id),
                     new XElement(ns + "Qty", item.Menge.ToString("0.000", CultureInfo.InvariantCulture)),
                     new XElement(ns + "QU", "Stk"),
                     new XElement(ns + "Description", new XElement(ns + "CompleteText",
-                        new XElement(ns + "DetailTxt", new XElement(ns + "Text", item.Beschreibung.Select(Absatz))),
+                        new XElement(ns + "DetailTxt", text),
                         new XElement(ns + "OutlineText", new XElement(ns + "OutlTxt", new XElement(ns + "TextOutlTxt", Absatz(item.Titel))))))));
             }
             XDocument doc = new XDocument(new XDeclaration("1.0", "utf-8", null),
@@ -106,21 +137,27 @@ namespace GAEB_StlWriter
                     new XElement(ns + "GAEBInfo",
                         new XElement(ns + "Version", "3.2"),
                         new XElement(ns + "VersDate", "2013-10"),
-                        new XElement(ns + "Date", wert("DATUM")),
+                        new XElement(ns + "Date", Wert(p, "DATUM")),
                         new XElement(ns + "Time", DateTime.Now.ToString("HH:mm:ss")),
                         new XElement(ns + "ProgSystem", "pxCommands")),
                     new XElement(ns + "PrjInfo",
-                        new XElement(ns + "NamePrj", wert("PROJEKT")),
-                        new XElement(ns + "LblPrj", wert("BEZEICHNUNG"))),
+                        new XElement(ns + "NamePrj", Wert(p, "PROJEKT")),
+                        new XElement(ns + "LblPrj", Wert(p, "BEZEICHNUNG"))),
                     new XElement(ns + "Award",
                         new XElement(ns + "DP", "81"),
-                        new XElement(ns + "OWN", new XElement(ns + "Address", new XElement(ns + "Name1", wert("AUFTRAGGEBER")))),
+                        new XElement(ns + "OWN", new XElement(ns + "Address", new XElement(ns + "Name1", Wert(p, "AUFTRAGGEBER")))),
                         new XElement(ns + "BoQ",
                             new XElement(ns + "BoQInfo",
                                 new XElement(ns + "Name", _drawingName),
                                 new XElement(ns + "BoQBkdn", new XElement(ns + "Type", "Item"), new XElement(ns + "Lngth", "4"))),
                             new XElement(ns + "BoQBody", itemlist)))));
             doc.Save(_path);
+        }
+
+        /// <summary>Der Text eines Projektdatenfelds, leer, wo er fehlt.</summary>
+        static string Wert(Dictionary<string, string> _daten, string _feld)
+        {
+            return _daten.ContainsKey(_feld) ? _daten[_feld] : "";
         }
 
         /// <summary>Ein Textabsatz im GAEB-Textformat.</summary>

@@ -20,9 +20,13 @@ namespace LayerHandling
             Text = "pipeXPRESS Layereinstellungen (" + _version + ")";
             Size = new Size(640, 520);
             foreach (clLeitungLayer l in _leitung)
+            {
                 _gridLeitung.Rows.Add(l.PXLeitungNummer, l.LayerName, l.Color, l.LayerDescription);
+            }
             foreach (clBasicLayer l in _basic)
+            {
                 _gridBasic.Rows.Add(l.Name, l.LayerName, l.Color, l.LayerDescription);
+            }
 
             TabControl tabs = new TabControl();
             tabs.Dock = DockStyle.Fill;
@@ -140,7 +144,9 @@ namespace LayerHandling
             _layers = _leitung;
             _list.Items.Clear();
             foreach (clLeitungLayer l in _leitung)
+            {
                 _list.Items.Add(l.PXLeitungNummer + " - " + l.LayerName + " (" + l.LayerDescription + ")");
+            }
         }
     }
 }

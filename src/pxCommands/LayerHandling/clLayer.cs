@@ -32,7 +32,9 @@ namespace LayerHandling
                 tr.Commit();
             }
             if (_SetToCurrent)
+            {
                 db.Clayer = id;
+            }
             return id;
         }
 
@@ -43,7 +45,20 @@ namespace LayerHandling
         {
             LayerTableRecord ltr = (LayerTableRecord)tr.GetObject(id, OpenMode.ForWrite);
             ltr.Color = _Color.dtConvertToAcColor(Color);
-            ltr.Description = LayerDescription ?? "";
+            ltr.Description = DescriptionOrEmpty;
+        }
+
+        /// <summary>Die Beschreibung, leer statt null.</summary>
+        string DescriptionOrEmpty
+        {
+            get
+            {
+                if (LayerDescription == null)
+                {
+                    return "";
+                }
+                return LayerDescription;
+            }
         }
 
         /// <summary>Schlüssel im Dictionary der Zeichnung.</summary>
@@ -51,7 +66,7 @@ namespace LayerHandling
 
         internal Xrecord ToXrecord()
         {
-            return Helper.MakeXRecord(new object[] { LayerName, Color, LayerDescription ?? "" });
+            return Helper.MakeXRecord(new object[] { LayerName, Color, DescriptionOrEmpty });
         }
 
         protected clLayer() { }
@@ -138,9 +153,13 @@ namespace LayerHandling
                 DBDictionary dict = (DBDictionary)tr.GetObject(db.dtGetOrCreateDictionary(tr, DictionaryKey), OpenMode.ForWrite);
                 List<string> keys = new List<string>();
                 foreach (DBDictionaryEntry entry in dict)
+                {
                     keys.Add(entry.Key);
+                }
                 foreach (string key in keys)
+                {
                     dict.Remove(key);
+                }
                 foreach (T layer in this)
                 {
                     Xrecord xrec = layer.ToXrecord();
@@ -159,7 +178,9 @@ namespace LayerHandling
             {
                 DBDictionary dict = (DBDictionary)tr.GetObject(db.dtGetOrCreateDictionary(tr, dictionaryKey), OpenMode.ForRead);
                 foreach (DBDictionaryEntry entry in dict)
+                {
                     result.Add(new KeyValuePair<string, Xrecord>(entry.Key, (Xrecord)tr.GetObject(entry.Value, OpenMode.ForRead)));
+                }
                 tr.Commit();
             }
             return result;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using AcObjectExtensions;
@@ -18,15 +17,25 @@ namespace LayerHandling
         {
             List<clLeitungLayer> layers = new List<clLeitungLayer>();
             foreach (KeyValuePair<string, Xrecord> entry in clLeitungLayersCollection.ReadFromDrawing(_dictKey))
+            {
                 layers.Add(new clLeitungLayer(Convert.ToInt32(entry.Key), entry.Value));
-            return layers.OrderBy(l => l.PXLeitungNummer).ToList();
+            }
+            layers.Sort(CompareNummer);
+            return layers;
+        }
+
+        static int CompareNummer(clLeitungLayer _a, clLeitungLayer _b)
+        {
+            return _a.PXLeitungNummer.CompareTo(_b.PXLeitungNummer);
         }
 
         public static List<clBasicLayer> GetBasicLayerSettingsFromDrawing(string _dictKey)
         {
             List<clBasicLayer> layers = new List<clBasicLayer>();
             foreach (KeyValuePair<string, Xrecord> entry in clBasicLayersCollection.ReadFromDrawing(_dictKey))
+            {
                 layers.Add(new clBasicLayer(entry.Key, entry.Value));
+            }
             return layers;
         }
 
@@ -38,8 +47,10 @@ namespace LayerHandling
         public static int GetLeitungLayer(int _nr)
         {
             List<clLeitungLayer> layers = LeitungLayers;
-            if (layers.Any(l => l.PXLeitungNummer == _nr))
+            if (FindLeitungLayer(layers, _nr) != null)
+            {
                 return _nr;
+            }
             return layers.Count > 0 ? layers[0].PXLeitungNummer : -1;
         }
 
@@ -49,10 +60,36 @@ namespace LayerHandling
         /// </summary>
         public static List<string> GetLeitungLayerNamen(bool _upper)
         {
-            List<string> names = LeitungLayers.Select(l => l.LayerName).ToList();
+            List<string> names = new List<string>();
+            foreach (clLeitungLayer l in LeitungLayers)
+            {
+                names.Add(l.LayerName);
+            }
             if (names.Count == 0 && _regObject != null)
-                names = _regObject.RegLayers.Select(l => l.Name).ToList();
-            return names.Select(n => _upper ? n.ToUpper() : n).ToList();
+            {
+                foreach (PipeOptions.pxRegistry.PX_RegLayer l in _regObject.RegLayers)
+                {
+                    names.Add(l.Name);
+                }
+            }
+            List<string> result = new List<string>();
+            foreach (string n in names)
+            {
+                result.Add(_upper ? n.ToUpper() : n);
+            }
+            return result;
+        }
+
+        static clLeitungLayer FindLeitungLayer(List<clLeitungLayer> _layers, int _nr)
+        {
+            foreach (clLeitungLayer l in _layers)
+            {
+                if (l.PXLeitungNummer == _nr)
+                {
+                    return l;
+                }
+            }
+            return null;
         }
 
         /// <summary>
@@ -62,12 +99,26 @@ namespace LayerHandling
         public static clLeitungLayer cmdGetLayer(int _nr, string _name)
         {
             List<clLeitungLayer> layers = LeitungLayers;
-            clLeitungLayer found = layers.FirstOrDefault(l => l.PXLeitungNummer == _nr);
+            clLeitungLayer found = FindLeitungLayer(layers, _nr);
             if (found != null)
+            {
                 return found;
-            PipeOptions.pxRegistry.PX_RegLayer reg = _regObject == null ? null : _regObject.RegLayers.FirstOrDefault(l => l.Nummer == _nr);
+            }
+            PipeOptions.pxRegistry.PX_RegLayer reg = null;
+            if (_regObject != null)
+            {
+                foreach (PipeOptions.pxRegistry.PX_RegLayer l in _regObject.RegLayers)
+                {
+                    if (reg == null && l.Nummer == _nr)
+                    {
+                        reg = l;
+                    }
+                }
+            }
             if (string.IsNullOrEmpty(_name))
+            {
                 _name = reg != null ? reg.Name : (_regObject == null ? "" : _regObject.PREFIX) + _nr.ToString("00");
+            }
             found = new clLeitungLayer(_nr, _name, reg != null ? reg.Color : System.Drawing.Color.White.ToArgb(), reg != null ? reg.Description : "");
             clLeitungLayersCollection col = new clLeitungLayersCollection();
             col.AddRange(layers);
@@ -81,8 +132,14 @@ namespace LayerHandling
         /// </summary>
         public static clLeitungLayer cmdGetLayer(string _layerName)
         {
-            clLeitungLayer found = LeitungLayers.FirstOrDefault(l => string.Equals(l.LayerName, _layerName, StringComparison.OrdinalIgnoreCase));
-            return found ?? new clLeitungLayer(-1, _layerName, System.Drawing.Color.White.ToArgb(), "");
+            foreach (clLeitungLayer l in LeitungLayers)
+            {
+                if (string.Equals(l.LayerName, _layerName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return l;
+                }
+            }
+            return new clLeitungLayer(-1, _layerName, System.Drawing.Color.White.ToArgb(), "");
         }
 
         /// <summary>
@@ -92,11 +149,21 @@ namespace LayerHandling
         public static clBasicLayer cmdGetBasicLayer(string _name, string _descr)
         {
             List<clBasicLayer> layers = GetBasicLayerSettingsFromDrawing(clBasicLayersCollection.DictKey);
-            clBasicLayer found = layers.FirstOrDefault(l => string.Equals(l.Name, _name, StringComparison.OrdinalIgnoreCase))
-                              ?? layers.FirstOrDefault(l => string.Equals(l.LayerName, _name, StringComparison.OrdinalIgnoreCase));
-            if (found != null)
-                return found;
-            found = new clBasicLayer(_name, _name, System.Drawing.Color.White.ToArgb());
+            foreach (clBasicLayer l in layers)
+            {
+                if (string.Equals(l.Name, _name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return l;
+                }
+            }
+            foreach (clBasicLayer l in layers)
+            {
+                if (string.Equals(l.LayerName, _name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return l;
+                }
+            }
+            clBasicLayer found = new clBasicLayer(_name, _name, System.Drawing.Color.White.ToArgb());
             found.LayerDescription = _descr;
             clBasicLayersCollection col = new clBasicLayersCollection();
             col.AddRange(layers);
@@ -125,7 +192,9 @@ namespace LayerHandling
             opt.AllowNone = true;
             PromptIntegerResult res = ed.GetInteger(opt);
             if (res.Status != PromptStatus.OK)
+            {
                 return;
+            }
             string name = cmdGetSetLeitungLay(res.Value);
             ed.WriteMessage("\nAktueller Layer: " + name);
         }
@@ -138,12 +207,16 @@ namespace LayerHandling
             using (frmLayerConfig dlg = new frmLayerConfig(_version, LeitungLayers, GetBasicLayerSettingsFromDrawing(clBasicLayersCollection.DictKey)))
             {
                 if (Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg) != System.Windows.Forms.DialogResult.OK)
+                {
                     return;
+                }
                 clLeitungLayersCollection leitung = dlg.LeitungLayers;
                 clBasicLayersCollection basic = dlg.BasicLayers;
                 leitung.SaveToDrawing();
                 basic.SaveToDrawing();
-                UpdateLayers(leitung.Cast<clLayer>().Concat(basic));
+                List<clLayer> layers = new List<clLayer>(leitung);
+                layers.AddRange(basic);
+                UpdateLayers(layers);
             }
         }
 
@@ -155,7 +228,9 @@ namespace LayerHandling
             using (Transaction tr = Db.TransactionManager.StartTransaction())
             {
                 foreach (clLayer l in layers)
+                {
                     l.UpdateLayer(tr, Db.dtAddLayer(tr, l.LayerName));
+                }
                 tr.Commit();
             }
         }

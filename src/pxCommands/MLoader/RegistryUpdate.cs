@@ -23,16 +23,22 @@ namespace MLoader
                 app.SetValue("MANAGED", 1, RegistryValueKind.DWord);
 
                 if (app.OpenSubKey("Commands") != null)
+                {
                     app.DeleteSubKeyTree("Commands");
+                }
                 using (RegistryKey cmds = app.CreateSubKey("Commands"))
                 {
                     for (int i = 0; i < globalCommands.Count; i++)
+                    {
                         cmds.SetValue(globalCommands[i], i < localCommands.Count ? localCommands[i] : globalCommands[i], RegistryValueKind.String);
+                    }
                 }
                 using (RegistryKey grps = app.CreateSubKey("Groups"))
                 {
                     foreach (string group in groups)
+                    {
                         grps.SetValue(group, group, RegistryValueKind.String);
+                    }
                 }
             }
         }

@@ -43,11 +43,17 @@ namespace PipeOptions.pxRegistry
         object Value(string section, string name, object fallback)
         {
             if (_version == null)
+            {
                 return fallback;
+            }
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(pxHelper.PipeHelperClass.SettingsKey + @"\" + _version + @"\" + section))
             {
                 object value = key == null ? null : key.GetValue(name);
-                return value ?? fallback;
+                if (value == null)
+                {
+                    return fallback;
+                }
+                return value;
             }
         }
         string Text(string section, string name) { return Convert.ToString(Value(section, name, "")); }
@@ -175,8 +181,12 @@ namespace PipeOptions.pxRegistry
             {
                 List<PX_RegLayer> layers = new List<PX_RegLayer>();
                 for (int i = 0; i < 20; i++)
+                {
                     if (LayerName(i) != "")
+                    {
                         layers.Add(new PX_RegLayer(i, LayerColor(i), LayerName(i), LayerDescription(i)));
+                    }
+                }
                 return layers;
             }
         }
@@ -190,17 +200,25 @@ namespace PipeOptions.pxRegistry
             {
                 Hashtable result = new Hashtable();
                 if (_version == null)
+                {
                     return result;
+                }
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(pxHelper.PipeHelperClass.SettingsKey + @"\" + _version + @"\MKLDATEN"))
                 {
                     if (key == null)
+                    {
                         return result;
+                    }
                     foreach (string mkl in key.GetSubKeyNames())
                     {
                         Hashtable fields = new Hashtable();
                         using (RegistryKey sub = key.OpenSubKey(mkl))
+                        {
                             foreach (string name in sub.GetValueNames())
+                            {
                                 fields[name] = Convert.ToString(sub.GetValue(name));
+                            }
+                        }
                         result[mkl] = fields;
                     }
                 }
@@ -216,23 +234,57 @@ namespace PipeOptions.pxRegistry
             string tag;
             switch (_UseForAttribute.Name)
             {
-                case UseForAttributAttribute.UseForAttributName.AttributPos: tag = MKL; break;
-                case UseForAttributAttribute.UseForAttributName.Benennung: tag = BENENNUNG; break;
-                case UseForAttributAttribute.UseForAttributName.AttributDN1: tag = DN1; break;
-                case UseForAttributAttribute.UseForAttributName.AttributDN2: tag = DN2; break;
-                case UseForAttributAttribute.UseForAttributName.Attributs1: tag = S1; break;
-                case UseForAttributAttribute.UseForAttributName.Attributs2: tag = S2; break;
-                case UseForAttributAttribute.UseForAttributName.AttributDA1: tag = DA1; break;
-                case UseForAttributAttribute.UseForAttributName.AttributDA2: tag = DA2; break;
-                case UseForAttributAttribute.UseForAttributName.Norm: tag = NORM; break;
-                case UseForAttributAttribute.UseForAttributName.AttributLänge1: tag = LAENGE; break;
-                case UseForAttributAttribute.UseForAttributName.AttributPN: tag = PN; break;
-                case UseForAttributAttribute.UseForAttributName.AttributHersteller: tag = HERSTELLER; break;
-                case UseForAttributAttribute.UseForAttributName.AttributWerkStoff: tag = WERKSTOFF; break;
-                case UseForAttributAttribute.UseForAttributName.AttributBestellNr: tag = BESTELLNR; break;
-                case UseForAttributAttribute.UseForAttributName.AttributGewicht: tag = GEWICHT; break;
-                case UseForAttributAttribute.UseForAttributName.AttributFrei1: tag = FREI1; break;
-                default: tag = ""; break;
+                case UseForAttributAttribute.UseForAttributName.AttributPos:
+                    tag = MKL;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.Benennung:
+                    tag = BENENNUNG;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributDN1:
+                    tag = DN1;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributDN2:
+                    tag = DN2;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.Attributs1:
+                    tag = S1;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.Attributs2:
+                    tag = S2;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributDA1:
+                    tag = DA1;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributDA2:
+                    tag = DA2;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.Norm:
+                    tag = NORM;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributLänge1:
+                    tag = LAENGE;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributPN:
+                    tag = PN;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributHersteller:
+                    tag = HERSTELLER;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributWerkStoff:
+                    tag = WERKSTOFF;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributBestellNr:
+                    tag = BESTELLNR;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributGewicht:
+                    tag = GEWICHT;
+                    break;
+                case UseForAttributAttribute.UseForAttributName.AttributFrei1:
+                    tag = FREI1;
+                    break;
+                default:
+                    tag = "";
+                    break;
             }
             return tag == "" ? null : tag;
         }

@@ -26,7 +26,9 @@ namespace PipeOptions
             foreach (PropertyInfo p in typeof(pxRegistry.PX_RegistryRead).GetProperties())
             {
                 if (p.PropertyType == typeof(string) || p.PropertyType == typeof(int))
+                {
                     list.Items.Add(new ListViewItem(new string[] { p.Name, Convert.ToString(p.GetValue(settings, null)) }));
+                }
             }
 
             Controls.Add(list);

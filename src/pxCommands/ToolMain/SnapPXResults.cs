@@ -28,14 +28,29 @@ namespace pxCommands.ToolMain
                 foreach (ObjectId id in btr)
                 {
                     DBObject obj = id.GetObject(OpenMode.ForRead);
-                    if (obj is DBPoint) punkte.Add((DBPoint)obj);
-                    if (obj is Line) linien.Add((Line)obj);
+                    if (obj is DBPoint)
+                    {
+                        punkte.Add((DBPoint)obj);
+                    }
+                    if (obj is Line)
+                    {
+                        linien.Add((Line)obj);
+                    }
                 }
                 foreach (DBPoint punkt in punkte)
                 {
-                    Line hilfslinie = linien.Find(l => l.Layer == punkt.Layer && _Point.dtIsEqualTo(l.StartPoint, punkt.Position));
+                    Line hilfslinie = null;
+                    foreach (Line l in linien)
+                    {
+                        if (hilfslinie == null && l.Layer == punkt.Layer && _Point.dtIsEqualTo(l.StartPoint, punkt.Position))
+                        {
+                            hilfslinie = l;
+                        }
+                    }
                     if (hilfslinie == null)
+                    {
                         continue;
+                    }
                     Point3d p = punkt.Position.TransformBy(Bauteil.BlockTransform);
                     _Anschluesse.Add(new KeyValuePair<Point3d, Vector3d>(p, hilfslinie.Delta.TransformBy(Bauteil.BlockTransform).GetNormal()));
                     result.SnapPoints.Add(p);
@@ -73,7 +88,9 @@ namespace pxCommands.ToolMain
             Line1 = context.PickedObject as Line;
             IsValid = Line1 != null;
             if (!IsValid)
+            {
                 return;
+            }
             Line1Id = Line1.ObjectId;
             Line1.Highlight();
             result.SnapPoints.Add(Line1.StartPoint);
@@ -117,7 +134,9 @@ namespace pxCommands.ToolMain
             IsValid = false;
             Line picked = context.PickedObject as Line;
             if (picked == null)
+            {
                 return;
+            }
             Point3d ecke = picked.StartPoint.DistanceTo(context.PickedPoint) < picked.EndPoint.DistanceTo(context.PickedPoint) ? picked.StartPoint : picked.EndPoint;
             BlockTableRecord space = (BlockTableRecord)picked.OwnerId.GetObject(OpenMode.ForRead);
             foreach (ObjectId id in space)
@@ -125,7 +144,9 @@ namespace pxCommands.ToolMain
                 Line other = id.GetObject(OpenMode.ForRead) as Line;
                 if (other == null || id == picked.ObjectId || other.Delta.IsParallelTo(picked.Delta)
                     || !(_Point.dtIsEqualTo(other.StartPoint, ecke) || _Point.dtIsEqualTo(other.EndPoint, ecke)))
+                {
                     continue;
+                }
                 Line1 = picked;
                 Line2 = other;
                 Line1Id = picked.ObjectId;

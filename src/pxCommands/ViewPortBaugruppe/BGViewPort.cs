@@ -46,13 +46,19 @@ namespace pxCommands.ViewPortBaugruppe
             Matrix3d toView = Matrix3d.WorldToPlane(_vp.ViewDirection);
             double minX = double.MaxValue, maxX = double.MinValue, minY = double.MaxValue, maxY = double.MinValue;
             foreach (double x in new[] { -_dx / 2, _dx / 2 })
+            {
                 foreach (double y in new[] { -_dy / 2, _dy / 2 })
+                {
                     foreach (double z in new[] { -_dz / 2, _dz / 2 })
                     {
                         Point3d p = new Point3d(x, y, z).TransformBy(toView);
-                        minX = Math.Min(minX, p.X); maxX = Math.Max(maxX, p.X);
-                        minY = Math.Min(minY, p.Y); maxY = Math.Max(maxY, p.Y);
+                        minX = Math.Min(minX, p.X);
+                        maxX = Math.Max(maxX, p.X);
+                        minY = Math.Min(minY, p.Y);
+                        maxY = Math.Max(maxY, p.Y);
                     }
+                }
+            }
             double scaleX = maxX - minX > 0 ? _vp.Width / (maxX - minX) : double.MaxValue;
             double scaleY = maxY - minY > 0 ? _vp.Height / (maxY - minY) : double.MaxValue;
             SetScale(Math.Min(scaleX, scaleY) == double.MaxValue ? 1 : Math.Min(scaleX, scaleY));
@@ -67,7 +73,9 @@ namespace pxCommands.ViewPortBaugruppe
         public void SetLayer(ObjectId _layerId)
         {
             if (_layerId != ObjectId.Null)
+            {
                 _vp.Layer = ((LayerTableRecord)_layerId.GetObject(OpenMode.ForRead)).Name;
+            }
         }
 
         public void Close()

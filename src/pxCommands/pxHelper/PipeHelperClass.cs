@@ -29,7 +29,9 @@ namespace pxHelper
             {
                 object value = key == null ? null : key.GetValue("Version");
                 if (value == null || value.ToString() == "")
+                {
                     return false;
+                }
                 _version = value.ToString();
                 return true;
             }

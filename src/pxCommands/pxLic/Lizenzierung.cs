@@ -31,7 +31,9 @@ namespace pxLic
         internal static object Eintrag(string version, string name)
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(pxHelper.PipeHelperClass.SettingsKey + @"\" + version + @"\LIZENZ"))
+            {
                 return key == null ? null : key.GetValue(name);
+            }
         }
 
         /// <summary>
@@ -44,7 +46,9 @@ namespace pxLic
                 byte[] bytes = md5.ComputeHash(Encoding.UTF8.GetBytes(string.Join("|", teile).ToUpperInvariant()));
                 StringBuilder sb = new StringBuilder();
                 foreach (byte b in bytes)
+                {
                     sb.Append(b.ToString("X2"));
+                }
                 return sb.ToString();
             }
         }
@@ -68,9 +72,13 @@ namespace pxLic
             object check = Eintrag(_version, "TESTCHECK");
             DateTime begin;
             if (start == null || check == null || check.ToString() != Hash(start, Environment.MachineName, _produkt, _geheimnis))
+            {
                 return false;
+            }
             if (!DateTime.TryParseExact(start.ToString(), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out begin))
+            {
                 return false;
+            }
             return DateTime.Today >= begin && DateTime.Today <= begin.AddDays(_testTage);
         }
     }
@@ -89,9 +97,13 @@ namespace pxLic
             _ablaufDatum = datum == null ? "" : datum.ToString();
             DateTime ende;
             if (datum == null || check == null || check.ToString() != Lizenzierung.Hash(datum, Environment.MachineName, version))
+            {
                 return false;
+            }
             if (!DateTime.TryParseExact(_ablaufDatum, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out ende))
+            {
                 return false;
+            }
             return DateTime.Today <= ende;
         }
     }

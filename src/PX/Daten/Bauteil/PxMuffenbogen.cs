@@ -25,11 +25,17 @@ namespace PX.Daten.Bauteil
             foreach (Entity ent in ents)
             {
                 if (ent is Circle)
+                {
                     SetLayerIsoKreise((Circle)ent);
+                }
                 else if (ent is Solid3d)
+                {
                     SetLayer3DGeometrie((Solid3d)ent);
+                }
                 else
+                {
                     SetBasicLayer(ent, ISOLinien);
+                }
             }
             Point3d ende = new Point3d(Länge1 * (Math.Cos(winkel) - 1), 0, c + Länge1 * Math.Sin(winkel));
             Vector3d richtungEnde = new Vector3d(-Math.Sin(winkel), 0, Math.Cos(winkel));

@@ -34,9 +34,13 @@ namespace PX.Daten.Bauteil
                 Circle kreis = new Circle(p, richtung, DA1 / 2);
                 Solid3d stueck = AcObjectExtensions._Solid3d.dtExtrude(kreis, l);
                 if (koerper == null)
+                {
                     koerper = stueck;
+                }
                 else
+                {
                     koerper.BooleanOperation(BooleanOperationType.BoolUnite, stueck);
+                }
                 Line achse = new Line(p, p.Add(richtung.MultiplyBy(l)));
                 SetLayerIsoKreise(kreis);
                 SetLayerIsoLine(achse);

@@ -25,7 +25,9 @@ namespace PX.Daten.Jigs
             opt.UserInputControls = UserInputControls.NullResponseAccepted;
             PromptDoubleResult res = prompts.AcquireAngle(opt);
             if (res.Status != PromptStatus.OK)
+            {
                 return SamplerStatus.Cancel;
+            }
             _winkel = res.Value;
             return SamplerStatus.OK;
         }
