@@ -56,11 +56,9 @@ namespace Autodesk.AutoCAD.Host
 
         static BlockTable Blocks(Database db) { return (BlockTable)db.BlockTableId.Obj; }
         static LayerTable Layers(Database db) { return (LayerTable)db.LayerTableId.Obj; }
-        static string CurrentLayer(Database db) { return ((LayerTableRecord)db.Clayer.Obj).Name; }
 
         static void Add(Database db, Entity e)
         {
-            e.Layer = CurrentLayer(db);
             BlockTableRecord target;
             if (!open.TryGetValue(db, out target)) target = (BlockTableRecord)Blocks(db)[BlockTableRecord.ModelSpace].Obj;
             target.AppendEntity(e);

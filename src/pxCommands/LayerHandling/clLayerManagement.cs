@@ -132,14 +132,27 @@ namespace LayerHandling
         /// </summary>
         public static clLeitungLayer cmdGetLayer(string _layerName)
         {
-            foreach (clLeitungLayer l in LeitungLayers)
+            clLeitungLayer found = FindByLayerName(LeitungLayers, _layerName);
+            if (found != null)
+            {
+                return found;
+            }
+            return new clLeitungLayer(-1, _layerName, System.Drawing.Color.White.ToArgb(), "");
+        }
+
+        /// <summary>
+        /// Der erste Layer mit diesem AutoCAD-Layernamen (ohne Groß-/Kleinschreibung); null, wenn es keinen gibt.
+        /// </summary>
+        static T FindByLayerName<T>(List<T> _layers, string _layerName) where T : clLayer
+        {
+            foreach (T l in _layers)
             {
                 if (string.Equals(l.LayerName, _layerName, StringComparison.OrdinalIgnoreCase))
                 {
                     return l;
                 }
             }
-            return new clLeitungLayer(-1, _layerName, System.Drawing.Color.White.ToArgb(), "");
+            return null;
         }
 
         /// <summary>
@@ -156,14 +169,12 @@ namespace LayerHandling
                     return l;
                 }
             }
-            foreach (clBasicLayer l in layers)
+            clBasicLayer found = FindByLayerName(layers, _name);
+            if (found != null)
             {
-                if (string.Equals(l.LayerName, _name, StringComparison.OrdinalIgnoreCase))
-                {
-                    return l;
-                }
+                return found;
             }
-            clBasicLayer found = new clBasicLayer(_name, _name, System.Drawing.Color.White.ToArgb());
+            found = new clBasicLayer(_name, _name, System.Drawing.Color.White.ToArgb());
             found.LayerDescription = _descr;
             clBasicLayersCollection col = new clBasicLayersCollection();
             col.AddRange(layers);
