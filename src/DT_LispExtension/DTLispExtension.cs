@@ -203,24 +203,25 @@ namespace DT_LispExtension
                 {
                     int Anz = (int)_HT_Deeper[VonBlock];
                     // At the top level the count in model space starts the product; deeper levels
-                    // multiply it by the number of inserts in the parent.
+                    // multiply it by the number of inserts in the parent. istAnz itself stays as
+                    // it is for the further siblings.
+                    int _NewAnz;
                     if (VonBlock == "*Model_Space")
                     {
                         IsAdded = false;
-                        istAnz = Anz;
+                        _NewAnz = Anz;
                     }
                     else
                     {
-                        istAnz = Anz * istAnz; //VonBlockname In Block vorhanden
+                        _NewAnz = Anz * istAnz; //VonBlockname In Block vorhanden
                     }
-                    GetAnzahlOverMS(_dat, _NewBlockName, _BlockTable, istAnz, IsAdded);
+                    GetAnzahlOverMS(_dat, _NewBlockName, _BlockTable, _NewAnz, IsAdded);
 
                 }
                 else if (IsAdded == false && VonBlock != "*Model_Space" && _BlockTable.ContainsKey(VonBlock)) // nur Aufgerufen wenn der letzte Block _summe hinzufügen soll
                 {
                     IsAdded = true;
-                    istAnz = istAnz * (int)_BlockTable[VonBlock];
-                    _summe = istAnz + _summe;
+                    _summe = istAnz * (int)_BlockTable[VonBlock] + _summe;
                 }
             }
             return istAnz;
@@ -528,6 +529,11 @@ namespace DT_LispExtension
             string _fileName; argTv = (Autodesk.AutoCAD.DatabaseServices.TypedValue)argLispArray.GetValue(0); _fileName = System.Convert.ToString(argTv.Value);
 
             List<string> Sections = INIGetSections(_fileName);
+            // A missing or unreadable file has shown its message; the answer is nil.
+            if (Sections == null)
+            {
+                return null;
+            }
             Sections.ToArray();
 
             rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListBegin), -1));
@@ -554,6 +560,11 @@ namespace DT_LispExtension
             string _section; argTv = (Autodesk.AutoCAD.DatabaseServices.TypedValue)argLispArray.GetValue(1); _section = System.Convert.ToString(argTv.Value);
 
             List<string> Keys = INIGetKeys(_fileName, _section);
+            // A missing or unreadable file has shown its message; the answer is nil.
+            if (Keys == null)
+            {
+                return null;
+            }
             Keys.ToArray();
 
             rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListBegin), -1));
@@ -619,7 +630,13 @@ namespace DT_LispExtension
             string _fileName; argTv = (Autodesk.AutoCAD.DatabaseServices.TypedValue)argLispArray.GetValue(0); _fileName = System.Convert.ToString(argTv.Value);
 
             string[,] abc = {  { "Hallo","Rentarel" }, };
-            string[] _Sections = INIGetSections(_fileName).ToArray();
+            List<string> _SectionList = INIGetSections(_fileName);
+            // A missing or unreadable file has shown its message; the answer is nil.
+            if (_SectionList == null)
+            {
+                return null;
+            }
+            string[] _Sections = _SectionList.ToArray();
 
             rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListBegin), -1));
             for (int i = 0; i < _Sections.Length; i++)
@@ -1054,7 +1071,7 @@ namespace DT_LispExtension
                 Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
                 ed.WriteMessage("");
                 Console.WriteLine(" ******** Drive({0}) Properties ************", i + 1);
-                ed.WriteMessage("******** Drive({0}) Properties ************");
+                ed.WriteMessage("******** Drive({0}) Properties ************", i + 1);
                 //loop thro each property of device
 
                 foreach (string str in strCol)
@@ -1062,6 +1079,7 @@ namespace DT_LispExtension
                     ed.WriteMessage("\n" + str + " -- " + MO[str]);
                     Console.WriteLine("Property: {0}, Value: {1}", str, MO[str]);
                 }
+                i++;
             }
         }
         #endregion

@@ -255,7 +255,8 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public void WriteMessage(string message, params object[] parameter)
         {
-            Console.Write(parameter == null || parameter.Length == 0 ? message : string.Format(message, parameter));
+            // Always formatted, as in the host: a placeholder without its argument throws.
+            Console.Write(string.Format(message, parameter ?? new object[0]));
         }
 
         internal PromptPointResult ReadPoint(string prompt, bool allowNone)

@@ -40,15 +40,20 @@ namespace PxTests
         [Fact]
         public void MissingIniFileShowsTheMessageAndGivesNil()
         {
-            string shown = null, result = null;
-            Acad.OnDialog(f =>
+            foreach (string call in new[] { "ReadKey \"/nonexistent/x.ini\" \"A\" \"x\"", "ReadSections \"/nonexistent/x.ini\"",
+                                            "ReadKeys \"/nonexistent/x.ini\" \"A\"", "ReadComplete \"/nonexistent/x.ini\"" })
             {
-                shown = f.Text + ": " + f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(f);
-                Acad.Press(f, "OK");
-            });
-            result = Acad.Lisp("(FENLAVIA-INI-ReadKey \"/nonexistent/x.ini\" \"A\" \"x\")");
-            Assert.Equal("CymeFen: INI-Datei nicht gefunden!", shown);
-            Assert.Equal("nil", result);
+                string shown = null;
+                Acad.OnDialog(f =>
+                {
+                    shown = f.Text + ": " + f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(f);
+                    Acad.Press(f, "OK");
+                });
+                string output = Acad.Run("(FENLAVIA-INI-" + call + ")");
+                Assert.DoesNotContain("error", output);
+                Assert.EndsWith("\nnil", output);
+                Assert.Equal("CymeFen: INI-Datei nicht gefunden!", shown);
+            }
         }
 
         [Fact]
@@ -152,6 +157,11 @@ namespace PxTests
             Assert.Contains("\nA: 15", output);
             Assert.Contains("\nB: 5", output);
             Assert.Contains("\nC: 2", output);
+            // D holds B twice and E three times, and both hold A: 2*2 + 3*1.
+            Acad.NewDrawing("BLOCK A", "CIRCLE 0,0 1", "ENDBLOCK", "BLOCK B", "INSERT A 0,0", "INSERT A 5,0", "ENDBLOCK",
+                            "BLOCK E", "INSERT A 0,0", "ENDBLOCK", "BLOCK D", "INSERT B 0,0", "INSERT B 0,10",
+                            "INSERT E 0,20", "INSERT E 0,30", "INSERT E 0,40", "ENDBLOCK", "INSERT D 0,0");
+            Assert.Contains("\nA: 7", Acad.Run("BCOUNTER"));
         }
 
         [Fact]
