@@ -1092,6 +1092,10 @@ namespace pxCommands
         {
             pxCommands.acMain.acMain._myInit();
             Autodesk.AutoCAD.DatabaseServices.ResultBuffer Lispliste = new Autodesk.AutoCAD.DatabaseServices.ResultBuffer();
+            if (_rb == null)
+            {
+                _rb = new Autodesk.AutoCAD.DatabaseServices.ResultBuffer();
+            }
             Autodesk.AutoCAD.DatabaseServices.TypedValue[] args = _rb.AsArray();
             Autodesk.AutoCAD.DatabaseServices.ObjectId sldID = Autodesk.AutoCAD.DatabaseServices.ObjectId.Null;
             Autodesk.AutoCAD.DatabaseServices.ObjectId lineID = Autodesk.AutoCAD.DatabaseServices.ObjectId.Null;
@@ -1311,6 +1315,11 @@ namespace pxCommands
                 {
                     //.. bei NIL wird der ursprünglich vorhandene Wert übernommen. 
                     object _val = PX.Daten.FilterAttributeHelper.FilterAttributeGetValue(_pInfo, pxBautDaten);
+                    // A cancelled prompt, or a catalogue with nothing to choose, inserts nothing.
+                    if (_val == null)
+                    {
+                        return;
+                    }
                     _dictPinfos.Add(_pInfo, _val);
                 }
             }

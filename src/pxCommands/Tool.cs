@@ -43,12 +43,14 @@ namespace pxCommands
                 BlockRefAlignedPositionJig jig = new BlockRefAlignedPositionJig(blkRef);
                 
                 // Jig an den Editor übergeben
-                pxCommands.ToolMain.mInitialize._ed.Drag(jig);
+                // A cancelled drag places nothing.
+                if (pxCommands.ToolMain.mInitialize._ed.Drag(jig).Status != PromptStatus.OK)
+                {
+                    return;
+                }
 
                 // Objekt veröffentlichen
                 BlockTableRecord zModelSpace = _Database.dtGetModelSpace(pxCommands.ToolMain.mInitialize._db, acTrans);
-                // The reference is appended whatever the drag status was, so a cancelled drag
-                // still places it at the last jig position.
                 _BlockTableRecord.dtAppendEntity(zModelSpace, acTrans, blkRef);
                 zModelSpace.Close();
                 acTrans.Commit();
@@ -59,8 +61,7 @@ namespace pxCommands
         /// <summary>
         /// Sleeve cylinder runs from Z=0 to Z=_lengthMuffe, and the bend starts at its top; e.g.
         /// radius 500 puts the arc centre at X=-500, so the arc begins at (0,0,_lengthMuffe) after
-        /// alignment. _winkel goes straight to Arc as its end angle, which AutoCAD reads in
-        /// radians.
+        /// alignment. _DNrohr and _DNmuffe are diameters and _winkel is in degrees.
         /// </summary>
         public static List<Entity> GetPxObjects(double _DNrohr, double _BiegeRadius, double _DNmuffe, double _lengthMuffe, double _winkel)
         {
@@ -70,7 +71,7 @@ namespace pxCommands
             Point3d p0 = new Point3d(-1*_BiegeRadius, 0, 0); //P.0
 
             // Arc für den Bogen        
-            Arc _arc = new Arc(p0, _BiegeRadius, 0, _winkel);
+            Arc _arc = new Arc(p0, _BiegeRadius, 0, _winkel * Math.PI / 180);
 
             // Matrix erstellen zum Anpassen der Position des Arcs im 3D-Raum
             Matrix3d m = Matrix3d.AlignCoordinateSystem(
@@ -86,10 +87,8 @@ namespace pxCommands
             Line _Achse = new Line(new Point3d(0, 0, 0), new Point3d(0, 0, _lengthMuffe));
 
             // Rohrkreis
-            Circle _circlrRohr = new Circle(new Point3d(0, 0, _lengthMuffe), Vector3d.ZAxis, _DNrohr);
-            // Circle radius is given the DN value directly, so DN is used as a radius here, not a
-            // diameter.
-            Circle _circlGross = new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, _DNmuffe);
+            Circle _circlrRohr = new Circle(new Point3d(0, 0, _lengthMuffe), Vector3d.ZAxis, _DNrohr / 2);
+            Circle _circlGross = new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, _DNmuffe / 2);
             
             // Kreis extrudieren
             Solid3d _solidgross = _circlGross.dtExtrude(_lengthMuffe);
@@ -306,7 +305,7 @@ namespace pxCommands
 
         /// <summary>
         /// Reverses LockDrawing: rebuild named blocks from the recorded anonymous ones, explode
-        /// every MInsert in model space, then purge.
+        /// every MInsert of an anonymous block in model space, then purge.
         /// </summary>
         public static void UnLockDrawing ()
         {
@@ -344,9 +343,9 @@ namespace pxCommands
                 {
                     Entity ent = (Entity)acTrans.GetObject(idObj, OpenMode.ForWrite);
 
-                    // Exact type match: every MInsert in model space is exploded, including ones
-                    // not made by LockDrawing.
-                    if (ent.GetType() == typeof(MInsertBlock))
+                    // Exact type match on an MInsert of an anonymous block, as LockDrawing makes
+                    // it; MInserts of named blocks stay.
+                    if (ent.GetType() == typeof(MInsertBlock) && ((BlockTableRecord)acTrans.GetObject(((MInsertBlock)ent).BlockTableRecord, OpenMode.ForRead)).IsAnonymous)
                     {
                         MInsertBlock minsert = (MInsertBlock)ent;
                         // Rows or columns at zero spacing are identical copies (the lock stacks four),

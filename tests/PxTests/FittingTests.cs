@@ -46,6 +46,22 @@ namespace PxTests
             Assert.Contains("3DSOLID  layer PX-3D-Geometrie  colour 8  2 tube(s)", list);
             // The fitting continues the line: its second connection lies 232.4 further along X.
             Assert.Equal(332.4, Connections(LastInsert()).Max(p => p.X), 6);
+            // The bend's arc sweeps the catalogue's 90 degrees and ends there.
+            BlockReference br = LastInsert();
+            Arc arc = ((BlockTableRecord)br.BlockTableRecord.GetObject(OpenMode.ForRead)).Cast<ObjectId>().Select(id => id.GetObject(OpenMode.ForRead)).OfType<Arc>().Single();
+            Near(Connections(br)[1], arc.EndPoint.TransformBy(br.BlockTransform));
+        }
+
+        [Fact]
+        public void CatalogueColumnsMaySitSeveralBlanksApartAndEndEarly()
+        {
+            string catalogue = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PXT_BM.txt");
+            System.IO.File.WriteAllText(catalogue, "(\"Bogen 90 mit Muffe\"  80\t80 3.2 88.9 88.9 EN10253 114.3 PN16 Northwind P235GH BM-080 1.4 3.2 114.3)\n");
+            Acad.NewDrawing();
+            Assert.DoesNotContain("error", Draw(catalogue, "BM", "nil", "80", "0,0,0", ""));
+            string list = Acad.List();
+            foreach (string att in new[] { "DN1=80", "DA1=88.9", "BESTELLNR=BM-080", "FREI1=" })
+                Assert.Contains("ATTRIB  layer 0  colour BYLAYER  " + att + "\n", list);
         }
 
         [Fact]
@@ -82,11 +98,17 @@ namespace PxTests
         }
 
         [Fact]
-        public void ADnTheCatalogueLacksInsertsNothing()
+        public void AMissingDnACancelOrAnEmptyCatalogueInsertsNothing()
         {
             Acad.NewDrawing("LINE 0,0,0 100,0,0");
             Acad.OnDialog(form => Acad.Press(form, "OK"));
             Draw(BM, "BM", "90.0", "100,0,0", "");
+            Assert.DoesNotContain("error", Draw(BM, "BM", "100.0", "*cancel*"));
+            Assert.DoesNotContain("INSERT", Acad.List());
+            Assert.DoesNotContain("error", Draw(BM, "BM", "nil", "*cancel*"));
+            string empty = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PXE_BM.txt");
+            System.IO.File.WriteAllText(empty, "");
+            Assert.DoesNotContain("error", Draw(empty, "BM", "nil"));
             Assert.DoesNotContain("INSERT", Acad.List());
         }
 

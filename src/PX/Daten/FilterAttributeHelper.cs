@@ -58,8 +58,12 @@ namespace PX.Daten
                     }
                 }
             }
-            // Without a FilterAttribute the prompt has no keywords, and reading Keywords[0] then
-            // fails.
+            // Without a FilterAttribute or without records there is nothing to choose, and the
+            // answer is null as on a cancel.
+            if (_availableValues.Count == 0)
+            {
+                return _Out;
+            }
             PromptKeywordOptions _pk = new PromptKeywordOptions(_Message);
             
             _pk.AppendKeywordsToMessage = true;

@@ -568,7 +568,13 @@ namespace PX.Daten
                 _btrId = AcObjectExtensions._Database.dtAddUnnamedBlock(_db, _tr, "X");
                 _br = new BlockReference(new Point3d(0, 0, 0), _btrId);
                 BlockRefAlignedPositionJig _JIG2 = new BlockRefAlignedPositionJig(_br,this);
-                ed.Drag(_JIG2);
+                // A cancelled placement inserts nothing; the transaction is left uncommitted.
+                if (ed.Drag(_JIG2).Status != PromptStatus.OK)
+                {
+                    _doc.Editor.PointMonitor -= _pmeh;
+                    Autodesk.AutoCAD.DatabaseServices.CustomObjectSnapMode.Deactivate("pxOsnap");
+                    return;
+                }
                 // The rotate step only runs when there is no snap or when snapped to a line or a
                 // fitting; other snap types fix the rotation themselves.
                 if (pxCommands.ToolMain.pxBlockRefOsnapInfo.CurrentSnap == null || pxCommands.ToolMain.pxBlockRefOsnapInfo.CurrentSnap.GetType() == typeof(SnapPXLineResult) || pxCommands.ToolMain.pxBlockRefOsnapInfo.CurrentSnap.GetType() == typeof(SnapPXBauteilResult))

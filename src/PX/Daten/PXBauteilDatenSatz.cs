@@ -274,7 +274,7 @@ namespace PX.Daten
             int currentpos = 0;
 
             //Die Spalten werden in Array `InfoArray' abgelegt.
-            string[] InfoArray = _zeile.Split(sepChars, StringSplitOptions.None);
+            string[] InfoArray = _zeile.Split(sepChars, StringSplitOptions.RemoveEmptyEntries);
 
 
             List<string> result = new List<string>();
@@ -443,7 +443,7 @@ namespace PX.Daten
                             // Properties whose attribute name resolves to null are left out.
                             if ( key != null)
                                 if (!result.ContainsKey((key)))
-                                    result.Add(key, propertyinfo.GetValue(this, null).ToString());
+                                    result.Add(key, Convert.ToString(propertyinfo.GetValue(this, null)));
                         }
                     }
                 }

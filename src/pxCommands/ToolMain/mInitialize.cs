@@ -112,20 +112,23 @@ namespace pxCommands.ToolMain
             
             #region Write out the version-numbers of the executed dll and the whole pipeXPRESS
 
-            // Only the active document's editor is used for the banner; this assumes a document is
-            // open when the plug-in loads.
+            // Only the active document's editor is used for the banner; when the plug-in loads
+            // with no drawing open, there is none and no banner is written.
             var dwg = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Editor ed = doc.Editor;
-            ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
-            ed.WriteMessage("\nNorthwind Tooling");
-            ed.WriteMessage("\npipeXPRESS.Net-Module");
-            // Each displayed command goes on its own line between the two separator lines.
-            foreach(string item in _CommandsDisplayed)
+            if (doc != null)
             {
-               ed.WriteMessage("\n" + item);
+                Editor ed = doc.Editor;
+                ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
+                ed.WriteMessage("\nNorthwind Tooling");
+                ed.WriteMessage("\npipeXPRESS.Net-Module");
+                // Each displayed command goes on its own line between the two separator lines.
+                foreach(string item in _CommandsDisplayed)
+                {
+                   ed.WriteMessage("\n" + item);
+                }
+                ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
             }
-            ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
             #endregion
 
 
@@ -173,7 +176,6 @@ namespace pxCommands.ToolMain
                     // The match is case-sensitive: a layer named "bg_x" does not count, "BG_Walls"
                     // does.
                     found = ltr.Name.StartsWith("BG_");
-                    ltr.Close();
                     if (found)
                     {
                         value = 0;
@@ -181,7 +183,6 @@ namespace pxCommands.ToolMain
                         break;
                     }
                 }
-                lt.Close();
             }
             // Set after the transaction has ended; the transaction is never committed, which is
             // fine because only reads were made.

@@ -87,11 +87,20 @@ namespace pxCommands.ToolMain
         {
             //2.Prüfung Rohrverbindungselemente
             if (CurrentSnap != null)
+            {
                 if (CurrentSnap.GetType() == typeof(SnapPXLineResult))
                 {
                     ((SnapPXLineResult)CurrentSnap).Line1.Unhighlight();
                     ((SnapPXLineResult)CurrentSnap).Line1Id = ObjectId.Null;
                 }
+                if (CurrentSnap.GetType() == typeof(SnapPX2LinesResult))
+                {
+                    ((SnapPX2LinesResult)CurrentSnap).Line1.Unhighlight();
+                    ((SnapPX2LinesResult)CurrentSnap).Line2.Unhighlight();
+                    ((SnapPX2LinesResult)CurrentSnap).Line1Id = ObjectId.Null;
+                    ((SnapPX2LinesResult)CurrentSnap).Line2Id = ObjectId.Null;
+                }
+            }
 
             // Only lines lying directly in model space are considered; lines inside blocks return
             // early, after the previous highlight is cleared.

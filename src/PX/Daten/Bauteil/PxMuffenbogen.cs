@@ -21,7 +21,7 @@ namespace PX.Daten.Bauteil
         public override List<Entity> Draw()
         {
             double winkel = e * Math.PI / 180;
-            List<Entity> ents = pxCommands.Tool.GetPxObjects(DA1 / 2, Länge1, d3 / 2, c, winkel);
+            List<Entity> ents = pxCommands.Tool.GetPxObjects(DA1, Länge1, d3, c, e);
             foreach (Entity ent in ents)
             {
                 if (ent is Circle)
