@@ -24,46 +24,16 @@ namespace GAEB_StlWriter
 
         public ProjektDatenAbfrage()
         {
-            Text = "GAEB-Export: Projektdaten";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            for (int i = 0; i < Felder.Length; i++)
+            pxHelper.EingabeDialog.Aufbauen(this, "GAEB-Export: Projektdaten", Felder, 130);
+            foreach (string[] f in Felder)
             {
-                Label label = new Label();
-                label.Text = Felder[i][1];
-                label.Left = 12;
-                label.Top = 15 + 28 * i;
-                label.Width = 110;
-                Controls.Add(label);
                 string wert;
-                if (!Projektdaten.TryGetValue(Felder[i][0], out wert))
+                if (!Projektdaten.TryGetValue(f[0], out wert))
                 {
-                    wert = Felder[i][0] == "DATUM" ? DateTime.Today.ToString("yyyy-MM-dd") : "";
+                    wert = f[0] == "DATUM" ? DateTime.Today.ToString("yyyy-MM-dd") : "";
                 }
-                TextBox feld = new TextBox();
-                feld.Name = Felder[i][0];
-                feld.Text = wert;
-                feld.Left = 130;
-                feld.Top = 12 + 28 * i;
-                feld.Width = 250;
-                Controls.Add(feld);
+                Controls[f[0]].Text = wert;
             }
-            Button ok = new Button();
-            ok.Text = "OK";
-            ok.DialogResult = DialogResult.OK;
-            ok.Left = 214;
-            ok.Top = 20 + 28 * Felder.Length;
-            Button abbruch = new Button();
-            abbruch.Text = "Abbrechen";
-            abbruch.DialogResult = DialogResult.Cancel;
-            abbruch.Left = 300;
-            abbruch.Top = ok.Top;
-            Controls.Add(ok);
-            Controls.Add(abbruch);
-            AcceptButton = ok;
-            CancelButton = abbruch;
-            ClientSize = new System.Drawing.Size(392, ok.Bottom + 12);
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)

@@ -23,41 +23,7 @@ namespace PipePumpe
         {
             using (Form dialog = new Form())
             {
-                dialog.Text = "Pumpe";
-                dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
-                dialog.MaximizeBox = false;
-                dialog.MinimizeBox = false;
-                dialog.StartPosition = FormStartPosition.CenterScreen;
-                for (int i = 0; i < Felder.Length; i++)
-                {
-                    Label label = new Label();
-                    label.Text = Felder[i][1];
-                    label.Left = 12;
-                    label.Top = 15 + 28 * i;
-                    label.Width = 130;
-                    dialog.Controls.Add(label);
-                    TextBox feld = new TextBox();
-                    feld.Name = Felder[i][0];
-                    feld.Left = 150;
-                    feld.Top = 12 + 28 * i;
-                    feld.Width = 230;
-                    dialog.Controls.Add(feld);
-                }
-                Button ok = new Button();
-                ok.Text = "OK";
-                ok.DialogResult = DialogResult.OK;
-                ok.Left = 214;
-                ok.Top = 20 + 28 * Felder.Length;
-                Button abbruch = new Button();
-                abbruch.Text = "Abbrechen";
-                abbruch.DialogResult = DialogResult.Cancel;
-                abbruch.Left = 300;
-                abbruch.Top = ok.Top;
-                dialog.Controls.Add(ok);
-                dialog.Controls.Add(abbruch);
-                dialog.AcceptButton = ok;
-                dialog.CancelButton = abbruch;
-                dialog.ClientSize = new System.Drawing.Size(392, ok.Bottom + 12);
+                pxHelper.EingabeDialog.Aufbauen(dialog, "Pumpe", Felder, 150);
                 if (Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dialog) != DialogResult.OK)
                 {
                     return null;
