@@ -20,7 +20,7 @@ namespace pxCommands
         private static string _DictKeyForPXBGBASEVECTOR = "PXBGBASEVECTOR";
 
         [CommandMethod("pxBgToLout", CommandFlags.CommandLine)]
-        public void cmspxBGtoLayout()
+        public void cmdpxBGtoLayout()
         {
             SplitIt();
 
@@ -95,11 +95,11 @@ namespace pxCommands
                     num = num + 1;
                     newlayername = newlayerblockname + num.ToString().PadLeft(4, '0');
                 }
-                ObjectId autoLayoutLayoutLayerId = _db.dtGetLayerTableRecord(trans, "Mansfen");
-                ObjectId param_Layid = _db.dtAddLayer(trans, newlayername);
-                LayerTableRecord param_LayRec = (LayerTableRecord)param_Layid.GetObject(OpenMode.ForWrite);
-                param_LayRec.Color = _Color.dtConvertToAcColor(0x6F); //111
-                param_LayRec.Close();
+                ObjectId autoLayoutLayerId = _db.dtGetLayerTableRecord(trans, "Mansfen");
+                ObjectId bgLayerId = _db.dtAddLayer(trans, newlayername);
+                LayerTableRecord bgLayerRec = (LayerTableRecord)bgLayerId.GetObject(OpenMode.ForWrite);
+                bgLayerRec.Color = _Color.dtConvertToAcColor(0x6F); //111
+                bgLayerRec.Close();
 
                 List<Entity> newEnts = new List<Entity>();
 
@@ -148,8 +148,8 @@ namespace pxCommands
                 // the first run and later runs place copies identically.
                 if(_AddVec.Length == 0)
                 {
-                    string ss1 = "Hinweis zur folgenden Abfrage:\nDie für das Layout erzeugten Kopien der gewählten Baugruppen, müssen im Modellbereich platziert sein,\ndamit die Ansichten generiert werden können.\nDamit die Zuordnung der Baugruppe zum tatsächlichen Einbauort auch nachträglich möglich ist, wird für\ndie Generierung der Baugruppen immer der gleiche Versatz gewählt.\n\nBei der folgenden Eingabe wählen Sie bitte den Punkt außerhalb der geplanten Geometrie so, dass genügend\nPlatz für die noch folgenden Baugruppen ist.\n\nDieser Vorgang ist einmalig je Zeichnung erforderlich.";
-                    Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog(ss1);
+                    string hinweisText = "Hinweis zur folgenden Abfrage:\nDie für das Layout erzeugten Kopien der gewählten Baugruppen, müssen im Modellbereich platziert sein,\ndamit die Ansichten generiert werden können.\nDamit die Zuordnung der Baugruppe zum tatsächlichen Einbauort auch nachträglich möglich ist, wird für\ndie Generierung der Baugruppen immer der gleiche Versatz gewählt.\n\nBei der folgenden Eingabe wählen Sie bitte den Punkt außerhalb der geplanten Geometrie so, dass genügend\nPlatz für die noch folgenden Baugruppen ist.\n\nDieser Vorgang ist einmalig je Zeichnung erforderlich.";
+                    Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog(hinweisText);
 
                     Point3d pteins = new Point3d(ptBlockIns.X, ptBlockIns.Y, ptBlockIns.Z);
 
@@ -173,14 +173,14 @@ namespace pxCommands
                 }
                 ptBlockIns = ptBlockIns.Add(_AddVec);
 
-                BlockReference empty_Blkref = new BlockReference(ptBlockIns, id_BTrec);
-                empty_Blkref.Layer = newlayername;
+                BlockReference bgBlkRef = new BlockReference(ptBlockIns, id_BTrec);
+                bgBlkRef.Layer = newlayername;
                 
                 //in ModelSpace einfuegen
-                BlockTableRecord _BlockTableRecord = _db.dtGetModelSpace(trans);
-                _BlockTableRecord.dtAppendEntity(trans, empty_Blkref);
-                empty_Blkref.Close();
-                _BlockTableRecord.Close();
+                BlockTableRecord modelSpace = _db.dtGetModelSpace(trans);
+                modelSpace.dtAppendEntity(trans, bgBlkRef);
+                bgBlkRef.Close();
+                modelSpace.Close();
 
                 //Turn On Paperspace
                 using (Transaction Trans = _db.TransactionManager.StartTransaction())
@@ -205,7 +205,7 @@ namespace pxCommands
                         Viewport vp = (Viewport)idd.GetObject(OpenMode.ForWrite);
 
                         ObjectIdCollection lay_temp = vp.GetFrozenLayers();
-                        lay_temp.Add(param_Layid);
+                        lay_temp.Add(bgLayerId);
                         vp.FreezeLayersInViewport(lay_temp.GetEnumerator());
                         vp.Close();
                     }
@@ -225,7 +225,7 @@ namespace pxCommands
                     // relative to the screen side as in first-angle projection.
                     BGViewPort_FrontView vpCenDown = new BGViewPort_FrontView(ptBlockIns, vpCenter.Add(vecSubtract), vpCenter.Add(vecAdd));
                     vpCenDown.SetScale((maxX - minX), (maxY - minY), (maxZ - minZ));
-                    vpCenDown.SetLayer(autoLayoutLayoutLayerId);
+                    vpCenDown.SetLayer(autoLayoutLayerId);
                     scaleList.Add(vpCenDown.Scale);
                     layoutViewport_numbers.Add(vpCenDown.Number);
 
@@ -233,7 +233,7 @@ namespace pxCommands
                     vpCenter = OrigCenDown.Add(vecRechtsLinks);
                     BGViewPort_LeftView vpCenL = new BGViewPort_LeftView(ptBlockIns, vpCenter.Add(vecSubtract), vpCenter.Add(vecAdd));
                     vpCenL.SetScale((maxX - minX), (maxY - minY), (maxZ - minZ));
-                    vpCenL.SetLayer(autoLayoutLayoutLayerId);
+                    vpCenL.SetLayer(autoLayoutLayerId);
                     scaleList.Add(vpCenL.Scale);
                     layoutViewport_numbers.Add(vpCenL.Number);
 
@@ -241,7 +241,7 @@ namespace pxCommands
                     vpCenter = OrigCenDown.Add(vecRechtsLinks.Negate());
                     BGViewPort_RightView vpCenR = new BGViewPort_RightView(ptBlockIns, vpCenter.Add(vecSubtract), vpCenter.Add(vecAdd));
                     vpCenR.SetScale((maxX - minX), (maxY - minY), (maxZ - minZ));
-                    vpCenR.SetLayer(autoLayoutLayoutLayerId);
+                    vpCenR.SetLayer(autoLayoutLayerId);
                     scaleList.Add(vpCenR.Scale);
                     layoutViewport_numbers.Add(vpCenR.Number);
 
@@ -249,7 +249,7 @@ namespace pxCommands
                     vpCenter = OrigCenDown.Add(vecOben.Negate());
                     BGViewPort_TopView vpCenT = new BGViewPort_TopView(ptBlockIns, vpCenter.Add(vecSubtract), vpCenter.Add(vecAdd));
                     vpCenT.SetScale((maxX - minX), (maxY - minY), (maxZ - minZ));
-                    vpCenT.SetLayer(autoLayoutLayoutLayerId);
+                    vpCenT.SetLayer(autoLayoutLayerId);
                     scaleList.Add(vpCenT.Scale);
                     layoutViewport_numbers.Add(vpCenT.Number);
 
@@ -257,7 +257,7 @@ namespace pxCommands
                     vpCenter = OrigCenDown.Add(vecOben);
                     BGViewPort_BottomView vpCenB = new BGViewPort_BottomView(ptBlockIns, vpCenter.Add(vecSubtract), vpCenter.Add(vecAdd));
                     vpCenB.SetScale((maxX - minX), (maxY - minY), (maxZ - minZ));
-                    vpCenB.SetLayer(autoLayoutLayoutLayerId);
+                    vpCenB.SetLayer(autoLayoutLayerId);
                     scaleList.Add(vpCenB.Scale);
                     layoutViewport_numbers.Add(vpCenB.Number);                    
 
@@ -294,14 +294,14 @@ namespace pxCommands
                     PtList.Add(OrigCenDown.Add(vecOben).Add(vecRechtsLinks.Negate()));
                     foreach(Vector3d viewvec in VecList)
                     {
-                        Point3d testpt = PtList[cntr];
+                        Point3d isoCenter = PtList[cntr];
                         cntr = cntr + 1;
 
-                        BGViewPort_NonOrthoView vp_Non = new BGViewPort_NonOrthoView(ptBlockIns, viewvec, testpt.Add(vecSubtract), testpt.Add(vecAdd));
+                        BGViewPort_NonOrthoView vp_Non = new BGViewPort_NonOrthoView(ptBlockIns, viewvec, isoCenter.Add(vecSubtract), isoCenter.Add(vecAdd));
                         // The isometric views keep their individually fitted scale and are not
                         // included in the common-scale step above.
                         vp_Non.SetScale((maxX - minX), (maxY - minY), (maxZ - minZ));
-                        vp_Non.SetLayer(autoLayoutLayoutLayerId);
+                        vp_Non.SetLayer(autoLayoutLayerId);
                         layoutViewport_numbers.Add(vp_Non.Number);
                         vp_Non.Close();
                     }
@@ -370,9 +370,8 @@ namespace pxCommands
                 DBDictionary dict = _t.GetObject(DictId, OpenMode.ForRead) as DBDictionary;
                 foreach (DBDictionaryEntry entry in dict)
                 {
-                    string key = entry.Key;
-                    ObjectId ent = entry.Value;
-                    Xrecord xrec = _t.GetObject(ent, OpenMode.ForRead) as Xrecord;
+                    ObjectId xrecId = entry.Value;
+                    Xrecord xrec = _t.GetObject(xrecId, OpenMode.ForRead) as Xrecord;
 
                     List<double> list = new List<double>();
                     foreach (TypedValue tv in xrec.Data)

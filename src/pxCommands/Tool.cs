@@ -87,14 +87,14 @@ namespace pxCommands
             Line _Achse = new Line(new Point3d(0, 0, 0), new Point3d(0, 0, _lengthMuffe));
 
             // Rohrkreis
-            Circle _circlrRohr = new Circle(new Point3d(0, 0, _lengthMuffe), Vector3d.ZAxis, _DNrohr / 2);
-            Circle _circlGross = new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, _DNmuffe / 2);
+            Circle _circleRohr = new Circle(new Point3d(0, 0, _lengthMuffe), Vector3d.ZAxis, _DNrohr / 2);
+            Circle _circleGross = new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, _DNmuffe / 2);
             
             // Kreis extrudieren
-            Solid3d _solidgross = _circlGross.dtExtrude(_lengthMuffe);
+            Solid3d _solidgross = _circleGross.dtExtrude(_lengthMuffe);
 
             // rohr entlang bogen extrudieren
-            Solid3d _solRohr = _circlrRohr.dtExtrudeAlongPath(_arc);
+            Solid3d _solRohr = _circleRohr.dtExtrudeAlongPath(_arc);
 
             // * "Boolean Unite" zwischen _solRohr und _solgross 
             _solidgross.BooleanOperation(BooleanOperationType.BoolUnite, _solRohr);
@@ -104,9 +104,9 @@ namespace pxCommands
             // The profile circles, axis and path arc are returned along with the solid, so they
             // end up in the block too; the bend solid is merged into the sleeve solid and not
             // listed on its own.
-            _ents.Add(_circlrRohr);
+            _ents.Add(_circleRohr);
             _ents.Add(_Achse);
-            _ents.Add( _circlGross );
+            _ents.Add( _circleGross );
             _ents.Add( _arc );
             _ents.Add( _solidgross );
 
@@ -190,11 +190,11 @@ namespace pxCommands
             Point3d pDD = pDown.Add(new Vector3d(-5, -5, 0));
             
 
-            ObjectIdCollection ouputObjIds = _EditorSelectionSet.dtSelectWindow(ed, pDD, pUp, true);
+            ObjectIdCollection outputObjIds = _EditorSelectionSet.dtSelectWindow(ed, pDD, pUp, true);
 
-            if (ouputObjIds != null && ouputObjIds.Count > 0)
+            if (outputObjIds != null && outputObjIds.Count > 0)
             {
-                Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog(ouputObjIds.Count.ToString());
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog(outputObjIds.Count.ToString());
                 return;
             }
             else
@@ -246,7 +246,7 @@ namespace pxCommands
                 // false requests named block records; unlock passes true for the anonymous ones.
                 _btrs = _Database.dtGetBlockTableRecords(pxCommands.ToolMain.mInitialize._db, acTrans, false);
                 foreach (ObjectId _btrId in _btrs)
-                    CloneBtrToUnnamendBtr(_btrId, _LeitungLayerNames);
+                    CloneBtrToUnnamedBtr(_btrId, _LeitungLayerNames);
                 
                 acTrans.Commit();
             }
@@ -265,7 +265,7 @@ namespace pxCommands
                 {
                     Entity ent = (Entity)acTrans.GetObject(idObj, OpenMode.ForWrite);
                     
-                    // Objekt an den Unnamend-Block anfügen, wenn es sich um ein Objekt im DRGL-Layer handelt
+                    // Objekt an den Unnamed-Block anfügen, wenn es sich um ein Objekt im DRGL-Layer handelt
                     if (_LeitungLayerNames.Contains(ent.Layer.ToUpper()))
                     {
                         // Object clonen, anhängen, löschen
@@ -322,10 +322,10 @@ namespace pxCommands
                 _NameZuordnung = ReadFromConvertTable(acTrans);
                
                 // Anonymous blocks not listed in the convert dictionary are skipped inside
-                // CloneBtrFromUnnamendBtr.
+                // CloneBtrFromUnnamedBtr.
                 _ubtrs = _Database.dtGetBlockTableRecords(pxCommands.ToolMain.mInitialize._db, acTrans, true);
                 foreach (ObjectId _ubtrId in _ubtrs)
-                    CloneBtrFromUnnamendBtr(_ubtrId, _NameZuordnung);
+                    CloneBtrFromUnnamedBtr(_ubtrId, _NameZuordnung);
 
                 acTrans.Commit();
             }
@@ -386,7 +386,7 @@ namespace pxCommands
         /// references on pipeline layers; others keep the named block. Returns ObjectId.Null for
         /// empty blocks.
         /// </summary>
-        private static ObjectId CloneBtrToUnnamendBtr(ObjectId _btrIdToClone, List<string> _LeitungLayerNames)
+        private static ObjectId CloneBtrToUnnamedBtr(ObjectId _btrIdToClone, List<string> _LeitungLayerNames)
         {
             Database _db = _btrIdToClone.Database;
 
@@ -439,7 +439,7 @@ namespace pxCommands
             return _UBtrId;
         }
 
-        private static void CloneBtrFromUnnamendBtr(ObjectId _ubtrIdToClone, Dictionary<string, string> _NamenZuordnung)
+        private static void CloneBtrFromUnnamedBtr(ObjectId _ubtrIdToClone, Dictionary<string, string> _NamenZuordnung)
         {
             Database _db = _ubtrIdToClone.Database;
 
@@ -493,7 +493,7 @@ namespace pxCommands
         /// <summary>
         /// SetAt under an existing key replaces the earlier mapping.
         /// </summary>
-        private static void SaveToConvertTable(Transaction _t, string _origName, string _UnnamendName)
+        private static void SaveToConvertTable(Transaction _t, string _origName, string _UnnamedName)
         {
 
             ObjectId _DictId = _DbDictionary.dtGetOrCreateDictionary(pxCommands.ToolMain.mInitialize._db, _t, _DictKeyForLockConvert);
@@ -503,7 +503,7 @@ namespace pxCommands
                 DBDictionary _dict = (DBDictionary)_t.GetObject(_DictId, OpenMode.ForWrite);
 
                 Xrecord xRec = Helper.MakeXRecord(new object[] { _origName });
-                _dict.SetAt(_UnnamendName, xRec);
+                _dict.SetAt(_UnnamedName, xRec);
 
                 xRec.Close();
                 _dict.Close();
