@@ -940,7 +940,7 @@ namespace pxCommands
         /// to the drawing. Cancelling the dialog writes nothing.
         /// </summary>
         [LispFunction("pxExportGAEB")]
-        public void pxExportGEAB(ResultBuffer _rb)
+        public void pxExportGAEB(ResultBuffer _rb)
         {
             pxCommands.acMain.acMain._myInit();
             GAEB_StlWriter.ProjektDatenAbfrage _pdfDialog = new GAEB_StlWriter.ProjektDatenAbfrage();
@@ -1117,7 +1117,7 @@ namespace pxCommands
                 // Passing the same entity twice returns an empty buffer.
                 if (sldID != lineID)
                 {
-                    Autodesk.AutoCAD.DatabaseServices.Solid3d _slid = null;
+                    Autodesk.AutoCAD.DatabaseServices.Solid3d _solid = null;
                     Autodesk.AutoCAD.DatabaseServices.Line _line = null;
                     using (Autodesk.AutoCAD.DatabaseServices.Transaction _trans = pxCommands.ToolMain.mInitialize._db.TransactionManager.StartTransaction())
                     {
@@ -1126,18 +1126,18 @@ namespace pxCommands
 
                         if (_e1.GetType() == typeof(Autodesk.AutoCAD.DatabaseServices.Solid3d) && _e2.GetType() == typeof(Autodesk.AutoCAD.DatabaseServices.Line))
                         {
-                            _slid = (Autodesk.AutoCAD.DatabaseServices.Solid3d)_e1;
+                            _solid = (Autodesk.AutoCAD.DatabaseServices.Solid3d)_e1;
                             _line = (Autodesk.AutoCAD.DatabaseServices.Line)_e2;
                         }
                         else if (_e1.GetType() == typeof(Autodesk.AutoCAD.DatabaseServices.Line) && _e2.GetType() == typeof(Autodesk.AutoCAD.DatabaseServices.Solid3d))
                         {
-                            _slid = (Autodesk.AutoCAD.DatabaseServices.Solid3d)_e2;
+                            _solid = (Autodesk.AutoCAD.DatabaseServices.Solid3d)_e2;
                             _line = (Autodesk.AutoCAD.DatabaseServices.Line)_e1;
                         }
 
-                        if (_slid != null & _line != null)
+                        if (_solid != null & _line != null)
                         {
-                            var iPoint = AcObjectExtensions._Solid3d.dtGetIntersectWithLine(_slid, _trans, _line);
+                            var iPoint = AcObjectExtensions._Solid3d.dtGetIntersectWithLine(_solid, _trans, _line);
                             // Only the length of the pair's Value is checked here.
                             if (iPoint.Value.Length != 0)
                             {
@@ -1272,21 +1272,20 @@ namespace pxCommands
             }
 
 
-            // The first argument is always read as the remark text. An empty argument list, or a
-            // non-string first argument, throws here.
-            string _strBemerkung = (string)(object)(args[0].Value);
+            // The first argument is always read as the catalogue file name. An empty argument list,
+            // or a non-string first argument, throws here.
+            string _strDateiName = (string)args[0].Value;
 
             Autodesk.AutoCAD.ApplicationServices.Document myDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Autodesk.AutoCAD.DatabaseServices.Database acDatabase = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
             this.CheckOrSetLayerVorgaben();
 
-            // The variable names do not match the layers. This one holds ISO-Linien and the next
-            // holds Hilfspunkte, and they are passed in this order to PXBauteilDaten.
-            LayerHandling.clBasicLayer HelpPointBasicLayer = LayerHandling.clLayerManagement.cmdGetBasicLayer("ISO-Linien", "");
-            HelpPointBasicLayer.CreateLayer(acDatabase, false);
-
-            LayerHandling.clBasicLayer conturBasicLayer = LayerHandling.clLayerManagement.cmdGetBasicLayer("Hilfspunkte", "");
+            // ISO-Linien and Hilfspunkte are passed in this order to PXBauteilDaten.
+            LayerHandling.clBasicLayer conturBasicLayer = LayerHandling.clLayerManagement.cmdGetBasicLayer("ISO-Linien", "");
             conturBasicLayer.CreateLayer(acDatabase, false);
+
+            LayerHandling.clBasicLayer HelpPointBasicLayer = LayerHandling.clLayerManagement.cmdGetBasicLayer("Hilfspunkte", "");
+            HelpPointBasicLayer.CreateLayer(acDatabase, false);
 
             LayerHandling.clBasicLayer SolidBasicLayer = LayerHandling.clLayerManagement.cmdGetBasicLayer("3D-Geometrie", "");
             SolidBasicLayer.CreateLayer(acDatabase, false);
@@ -1295,7 +1294,7 @@ namespace pxCommands
             CircleBasicLayer.CreateLayer(acDatabase, false);
 
 
-            PX.Daten.PXBauteilDaten pxBautDaten = new PX.Daten.PXBauteilDaten(_bautType, _strBemerkung, pxCommands.ToolMain.mInitialize._regObject.PARTS_ATTSATZ, ref acDatabase, HelpPointBasicLayer, conturBasicLayer, SolidBasicLayer, CircleBasicLayer);
+            PX.Daten.PXBauteilDaten pxBautDaten = new PX.Daten.PXBauteilDaten(_bautType, _strDateiName, pxCommands.ToolMain.mInitialize._regObject.PARTS_ATTSATZ, ref acDatabase, conturBasicLayer, HelpPointBasicLayer, SolidBasicLayer, CircleBasicLayer);
             Dictionary<System.Reflection.PropertyInfo, object> _dictPinfos = new Dictionary<System.Reflection.PropertyInfo, object>();
             foreach (var itm in dictFilteredPInfos)
             {
@@ -1308,7 +1307,7 @@ namespace pxCommands
                 {
                     if (dictFilteredFilterAttrPInfos.ContainsKey(_pInfo))
                     {
-                        _dictPinfos.Add(_pInfo, (object)args[_pos].Value);
+                        _dictPinfos.Add(_pInfo, args[_pos].Value);
                     }
                 }
                 else

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace PX.Daten
 {
     /// <summary>
-    /// Helferkasse für Filterattribute
+    /// Helferklasse für Filterattribute
     /// </summary>
     public static class FilterAttributeHelper
     {
@@ -23,10 +23,10 @@ namespace PX.Daten
             {
                 // Values are compared with Contains, so duplicates in the data appear only once,
                 // in order of first occurrence.
-                Object _incomming = _pi.GetValue(item, null);
-                if (!_availableValues.Contains(_incomming))
+                Object _incoming = _pi.GetValue(item, null);
+                if (!_availableValues.Contains(_incoming))
                 {
-                    _availableValues.Add(_incomming);
+                    _availableValues.Add(_incoming);
                 }
             }
             return _availableValues;
@@ -67,9 +67,9 @@ namespace PX.Daten
             PromptKeywordOptions _pk = new PromptKeywordOptions(_Message);
             
             _pk.AppendKeywordsToMessage = true;
-            foreach (Object item2 in _availableValues)
+            foreach (Object _value in _availableValues)
             {
-                _pk.Keywords.Add(Convert.ToString(item2));
+                _pk.Keywords.Add(Convert.ToString(_value));
             }
             // The first collected value becomes the default answer.
             _pk.Keywords.Default = _pk.Keywords[0].GlobalName;

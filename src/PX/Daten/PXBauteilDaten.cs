@@ -199,8 +199,7 @@ namespace PX.Daten
                 // Only PxMuffenbogen is handled here; for any other type _ToAdd stays null.
                 if (_DatenType == typeof(PxMuffenbogen))
                 {
-                    PxMuffenbogen _bm = new PxMuffenbogen(_MKL, _LineText);
-                    _ToAdd = _bm;
+                    _ToAdd = new PxMuffenbogen(_MKL, _LineText);
                 }
                 // Only records that report themselves valid are kept, so lines that fail to parse
                 // are dropped.
@@ -238,18 +237,15 @@ namespace PX.Daten
                 // segment bends.
                 if (_DatenTypeKZ == "BM")
                 {
-                    PxMuffenbogen _bm = new PxMuffenbogen("BM",_MKL, _LineText);
-                    _ToAdd = _bm;
+                    _ToAdd = new PxMuffenbogen("BM",_MKL, _LineText);
                 }
                 if (_DatenTypeKZ == "BMK")
                 {
-                    PxMuffenbogen _bm = new PxMuffenbogen("BMK",_MKL, _LineText);
-                    _ToAdd = _bm;
+                    _ToAdd = new PxMuffenbogen("BMK",_MKL, _LineText);
                 }
                 if (_DatenTypeKZ == "BS")
                 {
-                    PxSegmentbogen _bm = new PxSegmentbogen("BS",_MKL, _LineText);
-                    _ToAdd = _bm;
+                    _ToAdd = new PxSegmentbogen("BS",_MKL, _LineText);
                 }
 
                 // The layer objects are only attached to valid records, so every record in the
@@ -279,11 +275,11 @@ namespace PX.Daten
                 bool _SearchClass = true;
                 // With no filters set, the first record matches, so an empty filter dictionary
                 // means any non-empty list reports true.
-                foreach (PropertyInfo  item2 in _FilterProperties.Keys)
+                foreach (PropertyInfo  _filterProp in _FilterProperties.Keys)
                 {
                     // Every filter value is compared as a double, so each filter property must be
                     // of type double and each filter entry must hold a boxed double.
-                    if ((double)item2.GetValue(item, null) != (double)_FilterProperties[item2])
+                    if ((double)_filterProp.GetValue(item, null) != (double)_FilterProperties[_filterProp])
                     {
                         _SearchClass = false;
                         break;
@@ -309,9 +305,9 @@ namespace PX.Daten
             foreach (PXBauteilDatenSatz item in this)
             {
                 bool _SearchClass = true;
-                foreach (PropertyInfo item2 in _FilterProperties.Keys)
+                foreach (PropertyInfo _filterProp in _FilterProperties.Keys)
                 {
-                    if ((double)item2.GetValue(item, null) != (double)_FilterProperties[item2])
+                    if ((double)_filterProp.GetValue(item, null) != (double)_FilterProperties[_filterProp])
                     {
                         _SearchClass = false;
                         break;
@@ -333,29 +329,29 @@ namespace PX.Daten
             {
                 using (Transaction _tr = _db.TransactionManager.StartTransaction())
                 {
-                    PXBauteilDatenSatz _MatchetSatz = null;
+                    PXBauteilDatenSatz _MatchedSatz = null;
                     // The DN parameter is not used; the record is chosen purely by the current
                     // filter properties.
-                    if(Exist(out _MatchetSatz))
+                    if(Exist(out _MatchedSatz))
                     {
-                        _CreatedBauteil = _MatchetSatz;
+                        _CreatedBauteil = _MatchedSatz;
                         List<Entity> _EntsToAdd = new List<Entity>();
                         try
                         {
                             // The geometry vectors and points are copied from the chosen record so
                             // the jig can read them from this list.
-                            _EntsToAdd = _MatchetSatz.Draw();
-                            _block_X = _MatchetSatz.Block_X;
-                            _block_Y = _MatchetSatz.Block_Y;
-                            _block_Z = _MatchetSatz.Block_Z;
-                            _line_X = _MatchetSatz.Line_X;
-                            _line_Y = _MatchetSatz.Line_Y;
-                            _line_Z = _MatchetSatz.Line_Z;
-                            _lineLine_X = _MatchetSatz.LineLine_X;
-                            _lineLine_Y = _MatchetSatz.LineLine_Y;
-                            _lineLine_Z = _MatchetSatz.LineLine_Z;
-                            _LineLinePosition = _MatchetSatz.LineLinePosition;
-                            _BasePoint = _MatchetSatz.BasePoint;
+                            _EntsToAdd = _MatchedSatz.Draw();
+                            _block_X = _MatchedSatz.Block_X;
+                            _block_Y = _MatchedSatz.Block_Y;
+                            _block_Z = _MatchedSatz.Block_Z;
+                            _line_X = _MatchedSatz.Line_X;
+                            _line_Y = _MatchedSatz.Line_Y;
+                            _line_Z = _MatchedSatz.Line_Z;
+                            _lineLine_X = _MatchedSatz.LineLine_X;
+                            _lineLine_Y = _MatchedSatz.LineLine_Y;
+                            _lineLine_Z = _MatchedSatz.LineLine_Z;
+                            _LineLinePosition = _MatchedSatz.LineLinePosition;
+                            _BasePoint = _MatchedSatz.BasePoint;
                         }
                         catch { }
 
@@ -431,11 +427,11 @@ namespace PX.Daten
                             if ((double)_OverWriteByJigProperty.GetValue(item, null) == _DN)
                             {
                                 bool _SearchClass = true;
-                                foreach (PropertyInfo item2 in _FilterProperties.Keys)
+                                foreach (PropertyInfo _filterProp in _FilterProperties.Keys)
                                 {
                                     // The overwritable property is skipped here because its value
                                     // comes from the snapped block, not from the user's filter.
-                                    if (item2 != _OverWriteByJigProperty && (double)item2.GetValue(item, null) != (double)_FilterProperties[item2])
+                                    if (_filterProp != _OverWriteByJigProperty && (double)_filterProp.GetValue(item, null) != (double)_FilterProperties[_filterProp])
                                     {
                                         _SearchClass = false;
                                         break;
@@ -567,9 +563,9 @@ namespace PX.Daten
                  */
                 _btrId = AcObjectExtensions._Database.dtAddUnnamedBlock(_db, _tr, "X");
                 _br = new BlockReference(new Point3d(0, 0, 0), _btrId);
-                BlockRefAlignedPositionJig _JIG2 = new BlockRefAlignedPositionJig(_br,this);
+                BlockRefAlignedPositionJig _PositionJig = new BlockRefAlignedPositionJig(_br,this);
                 // A cancelled placement inserts nothing; the transaction is left uncommitted.
-                if (ed.Drag(_JIG2).Status != PromptStatus.OK)
+                if (ed.Drag(_PositionJig).Status != PromptStatus.OK)
                 {
                     _doc.Editor.PointMonitor -= _pmeh;
                     Autodesk.AutoCAD.DatabaseServices.CustomObjectSnapMode.Deactivate("pxOsnap");
@@ -579,8 +575,8 @@ namespace PX.Daten
                 // fitting; other snap types fix the rotation themselves.
                 if (pxCommands.ToolMain.pxBlockRefOsnapInfo.CurrentSnap == null || pxCommands.ToolMain.pxBlockRefOsnapInfo.CurrentSnap.GetType() == typeof(SnapPXLineResult) || pxCommands.ToolMain.pxBlockRefOsnapInfo.CurrentSnap.GetType() == typeof(SnapPXBauteilResult))
                 {
-                    BlockRefAlignedRotateJig _JIG3 = new BlockRefAlignedRotateJig(_br);
-                    ed.Drag(_JIG3);
+                    BlockRefAlignedRotateJig _RotateJig = new BlockRefAlignedRotateJig(_br);
+                    ed.Drag(_RotateJig);
                 }
                 BlockTableRecord _ms = AcObjectExtensions._Database.dtGetModelSpace(_db, _tr);
               #endregion
@@ -625,7 +621,7 @@ namespace PX.Daten
                         _btr.Name = _BlockName;
                         foreach (AttributeDefinition item in _atts)
                         {
-                            _btr.dtAppendEntity(_tr,(Entity)item);
+                            _btr.dtAppendEntity(_tr,item);
                         }
                         _btr.Close();
 

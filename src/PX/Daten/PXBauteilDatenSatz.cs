@@ -232,13 +232,13 @@ namespace PX.Daten
             this.MKL = _mkl;
 
             //Der String wird von den Undefinierten Zeichen `()' bereingt
-            _zeile = _zeile.Trim('(', ')', ' ', Convert.ToChar("'"));
+            _zeile = _zeile.Trim('(', ')', ' ', '\'');
 
             //Wenn der String leer ist, dann wird die Prozedur beendet.
             if (_zeile.Length == 0)
                 return;
 
-            char[] trimChars = { Convert.ToChar("\"") };
+            char[] trimChars = { '"' };
             string[] sepChars = { "\t" , " " };
 
             // Maps each column position to a property name; fields are assigned by position, so
@@ -339,7 +339,7 @@ namespace PX.Daten
                         }
                         catch
                         {
-                            value = (double)0;
+                            value = 0.0;
                         }
                     }
                     try
