@@ -40,7 +40,7 @@ namespace DT_LispExtension
 
             // Mode 5 lists layout block table records, so names here are record names, not layout
             // tab names.
-            string[][][] Bloode = GetBlock(5, null);
+            string[][][] layoutBlocks = GetBlock(5, null);
 
             //Get Master Layout
             ObjectId idCurLayout = layoutMgr.GetLayoutId(currentLayoutName);
@@ -56,36 +56,36 @@ namespace DT_LispExtension
             layoutMainBtr.Close();
 
             //Blocke holen
-            for (int i = 0; i < Bloode[0][0].Length; i++)
+            for (int i = 0; i < layoutBlocks[0][0].Length; i++)
             {
-                string strLayoutName = Bloode[0][0][i];
+                string strLayoutName = layoutBlocks[0][0][i];
 
                 if (strLayoutName == currentLayoutName)
                 {
                     // Handles from GetBlock are hex strings, hence base 16.
-                    Handle handle = new Handle(System.Convert.ToInt64(Bloode[1][0][i], 16));
-                    ObjectId LayoutBloodeId = database.GetObjectId(false, handle, 00);
+                    Handle handle = new Handle(System.Convert.ToInt64(layoutBlocks[1][0][i], 16));
+                    ObjectId layoutBlockId = database.GetObjectId(false, handle, 00);
                 }
             }
 
-            for (int i = 0; i < Bloode[0][0].Length; i++)
+            for (int i = 0; i < layoutBlocks[0][0].Length; i++)
             {
-                string strLayoutName = Bloode[0][0][i];
+                string strLayoutName = layoutBlocks[0][0][i];
 
                 if (strLayoutName != currentLayoutName)
                 {
                     //Handle Brechnen
-                    Handle handle = new Handle(System.Convert.ToInt64(Bloode[1][0][i], 16));
-                    ObjectId LayoutBloodeId = database.GetObjectId(false, handle, 00);
+                    Handle handle = new Handle(System.Convert.ToInt64(layoutBlocks[1][0][i], 16));
+                    ObjectId layoutBlockId = database.GetObjectId(false, handle, 00);
 
                     //Layout holen
-                    BlockTableRecord layoutBtr1 = (BlockTableRecord)LayoutBloodeId.Open(OpenMode.ForRead, false);
-                    ObjectId lay1 = layoutBtr1.LayoutId;
-                    layoutBtr1.Close();
+                    BlockTableRecord targetBtr = (BlockTableRecord)layoutBlockId.Open(OpenMode.ForRead, false);
+                    ObjectId targetLayoutId = targetBtr.LayoutId;
+                    targetBtr.Close();
 
                     // Each target layout is opened for write and closed again within one pass,
                     // because objects opened with Open must not stay open across iterations.
-                    Layout Layout2 = (Layout)lay1.Open(OpenMode.ForWrite);
+                    Layout targetLayout = (Layout)targetLayoutId.Open(OpenMode.ForWrite);
                     
 
                     //Print Config Neu
@@ -96,17 +96,16 @@ namespace DT_LispExtension
                     PlotInfo plotInfo = new PlotInfo();
                     plotInfo.Layout = LayoutMain.ObjectId; // Bei Master Layout muss diese stehen
 
-                    PlotSettingsValidator ps = PlotSettingsValidator.Current;
                     plotInfo.OverrideSettings = settingNeu;
                     PlotInfoValidator validator = new PlotInfoValidator();
                     validator.Validate(plotInfo);
 
                     //Neues Layout muss vorhanden sein.
-                    Layout2.CopyFrom(settingNeu);
-                    Layout2.AddToPlotSettingsDictionary(database);
+                    targetLayout.CopyFrom(settingNeu);
+                    targetLayout.AddToPlotSettingsDictionary(database);
 
-                    plotInfo.Layout = Layout2.ObjectId;
-                    Layout2.Close();
+                    plotInfo.Layout = targetLayout.ObjectId;
+                    targetLayout.Close();
                 }
 
             }
@@ -153,13 +152,11 @@ namespace DT_LispExtension
             blockTable.Dispose();
             transaction.Dispose();
 
-            System.Collections.Hashtable _HashTableRds = new System.Collections.Hashtable();
             // This assigns the same table, not a copy, so the Remove below also changes _DAT.
-            _HashTableRds = _DAT;
-            System.Collections.Hashtable _BlockTable = new System.Collections.Hashtable();
+            System.Collections.Hashtable _HashTableRds = _DAT;
             // The counted block's own parent table is taken out before its entry is removed, so
             // the walk only sees containing blocks while the direct counts stay available.
-            _BlockTable = (System.Collections.Hashtable)_DAT[BCountName];
+            System.Collections.Hashtable _BlockTable = (System.Collections.Hashtable)_DAT[BCountName];
             _HashTableRds.Remove(BCountName);
 
             // _summe is static and shared across calls, so it must be reset before each block is
@@ -167,7 +164,7 @@ namespace DT_LispExtension
             _summe = 0;
 
             // The return value is not used; the result is collected in _summe.
-            int istAnz = GetAnzahlOverMS(_HashTableRds, "*Model_Space", _BlockTable, 0, false);
+            GetAnzahlOverMS(_HashTableRds, "*Model_Space", _BlockTable, 0, false);
             // Direct inserts of the counted block in model space are not covered by the recursive
             // walk, which only follows containing blocks, so they are added separately here.
             if (_BlockTable != null && _BlockTable.ContainsKey("*Model_Space")) //Bei Gebäudetechnik gibt es auch Block der in _BlockTable ist!!
@@ -297,7 +294,6 @@ namespace DT_LispExtension
         {
             Bcounter TempBcount = null;
             System.Collections.Hashtable anz = new System.Collections.Hashtable();
-            System.Collections.Hashtable _hstable1 = new System.Collections.Hashtable(); ;
 
             foreach (ObjectId bid in _bt) //keine andere loop verwenden.
             {
@@ -327,19 +323,17 @@ namespace DT_LispExtension
         /// upper-casing both names. Returns null when there are none, so callers can tell "not
         /// contained" from a count.
         /// </summary>
-        private static Bcounter BlockInBlock(BlockTableRecord MS, string BCountName)
+        private static Bcounter BlockInBlock(BlockTableRecord ParentBtr, string BCountName)
         {
             BCountName = BCountName.ToUpper();
             Bcounter TempBcount = null;
 
-            foreach (ObjectId _oid in MS)
+            foreach (ObjectId _oid in ParentBtr)
             {
-                string S = "";
-
-                S = GetDxfName(_oid);
+                string dxfName = GetDxfName(_oid);
                 // Checking the DXF class name first avoids opening every entity just to test its
                 // type.
-                if (S == "INSERT")
+                if (dxfName == "INSERT")
                 {
                     BlockReference blockRef = (BlockReference)_oid.Open(OpenMode.ForRead);
                     string blockName = blockRef.Name;
@@ -348,7 +342,7 @@ namespace DT_LispExtension
                     {
                         if (TempBcount == null)
                         {
-                            TempBcount = new Bcounter(MS.ObjectId, MS.Name, BCountName);
+                            TempBcount = new Bcounter(ParentBtr.ObjectId, ParentBtr.Name, BCountName);
                         }
                         else
                         {
@@ -534,7 +528,6 @@ namespace DT_LispExtension
             {
                 return null;
             }
-            Sections.ToArray();
 
             rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListBegin), -1));
             foreach (string _name in Sections)
@@ -565,7 +558,6 @@ namespace DT_LispExtension
             {
                 return null;
             }
-            Keys.ToArray();
 
             rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListBegin), -1));
             foreach (string _name in Keys)
@@ -629,7 +621,6 @@ namespace DT_LispExtension
 
             string _fileName; argTv = (Autodesk.AutoCAD.DatabaseServices.TypedValue)argLispArray.GetValue(0); _fileName = System.Convert.ToString(argTv.Value);
 
-            string[,] abc = {  { "Hallo","Rentarel" }, };
             List<string> _SectionList = INIGetSections(_fileName);
             // A missing or unreadable file has shown its message; the answer is nil.
             if (_SectionList == null)
@@ -641,10 +632,10 @@ namespace DT_LispExtension
             rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListBegin), -1));
             for (int i = 0; i < _Sections.Length; i++)
             {
-                string _folderName = _Sections[i];
+                string _sectionName = _Sections[i];
 
                 rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListBegin), -1));
-                    rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.Text), _folderName));
+                    rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.Text), _sectionName));
                     rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.DottedPair), -1));
 
                     rb.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue(System.Convert.ToInt32(LispDataType.ListBegin), -1));
@@ -749,7 +740,6 @@ namespace DT_LispExtension
         {
             Autodesk.AutoCAD.DatabaseServices.TypedValue argTv;
             System.Array argLispArray = args.AsArray();
-            ResultBuffer rb = new ResultBuffer();
 
             string _text; argTv = (Autodesk.AutoCAD.DatabaseServices.TypedValue)argLispArray.GetValue(0); _text = System.Convert.ToString(argTv.Value);
 
@@ -837,9 +827,9 @@ namespace DT_LispExtension
                 y[PointCount] = p2d.Y;
                 PointCount = PointCount + 1;
             }
-            bool bOutside = isPointInsidePolygon(x, y, PointObj.X, PointObj.Y);
+            bool bInside = isPointInsidePolygon(x, y, PointObj.X, PointObj.Y);
 
-            return bOutside;
+            return bInside;
         }
 
         /// <summary>
@@ -890,16 +880,16 @@ namespace DT_LispExtension
         {
             string _Ergebnis;
 
-            System.Windows.Forms.FolderBrowserDialog FolderBrowserDialog1 = new System.Windows.Forms.FolderBrowserDialog();
+            System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
 
-            FolderBrowserDialog1.Description = Description;
-            FolderBrowserDialog1.SelectedPath = SetFolder;
-            FolderBrowserDialog1.ShowNewFolderButton = NewFolder;
+            folderBrowserDialog.Description = Description;
+            folderBrowserDialog.SelectedPath = SetFolder;
+            folderBrowserDialog.ShowNewFolderButton = NewFolder;
             // The dialog result is not checked, so on cancel the path set before the dialog is
             // returned.
-            FolderBrowserDialog1.ShowDialog();
+            folderBrowserDialog.ShowDialog();
 
-            _Ergebnis = FolderBrowserDialog1.SelectedPath;
+            _Ergebnis = folderBrowserDialog.SelectedPath;
             if (!String.IsNullOrEmpty(_Ergebnis))
             {
                 return _Ergebnis;
@@ -1409,9 +1399,7 @@ namespace DT_LispExtension
         /// </summary>
         private static string GetDxfName(Autodesk.AutoCAD.DatabaseServices.ObjectId _oID)
         {
-            Autodesk.AutoCAD.Runtime.RXClass _rx = _oID.ObjectClass;
-            string S = _rx.DxfName;
-            return S.ToUpper();
+            return _oID.ObjectClass.DxfName.ToUpper();
         }
         
         [Autodesk.AutoCAD.Runtime.CommandMethod("XXY")]
@@ -1424,19 +1412,16 @@ namespace DT_LispExtension
             if (per.Status == PromptStatus.OK)
             {
                 Transaction tr = acDoc.TransactionManager.StartTransaction();
-                ObjectId Tid;
-                Table t = new Table();
-                Tid = per.ObjectId;
-                t = Tid.GetObject(OpenMode.ForWrite) as Table;
+                ObjectId Tid = per.ObjectId;
+                Table t = Tid.GetObject(OpenMode.ForWrite) as Table;
                 int tableRowNumber = t.NumRows;
                 int tableColNumber = t.NumColumns;
                 for (int i = 0; i < tableRowNumber; i++)
                 {
                     for (int j = 0; j + 1 < tableColNumber; j++)
                     {
-                        Object Cellvalue = t.GetBlockTableRecordId(i, j, 0);
-                        t.SetBlockTableRecordId(i, (j + 1), (ObjectId)Cellvalue, true);
-                        Cellvalue = t.Value(i, j);
+                        ObjectId cellBlockId = t.GetBlockTableRecordId(i, j, 0);
+                        t.SetBlockTableRecordId(i, (j + 1), cellBlockId, true);
                     }
                 }
                 t.Close();
@@ -1663,7 +1648,6 @@ namespace DT_LispExtension
                 }
                 else
                 {
-                    System.Text.StringBuilder Daten = new System.Text.StringBuilder(255);
                     WritePrivateProfileString(Section, Key, Val, FileName);
                 }
             }
