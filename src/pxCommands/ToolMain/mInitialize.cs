@@ -114,7 +114,6 @@ namespace pxCommands.ToolMain
 
             // Only the active document's editor is used for the banner; when the plug-in loads
             // with no drawing open, there is none and no banner is written.
-            var dwg = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             if (doc != null)
             {
@@ -171,12 +170,10 @@ namespace pxCommands.ToolMain
                 LayerTable lt = (LayerTable)trans.GetObject(database.LayerTableId, OpenMode.ForRead);
                 foreach (ObjectId layerId in lt)
                 {
-                    bool found = false;
                     LayerTableRecord ltr = (LayerTableRecord)trans.GetObject(layerId, OpenMode.ForRead);
                     // The match is case-sensitive: a layer named "bg_x" does not count, "BG_Walls"
                     // does.
-                    found = ltr.Name.StartsWith("BG_");
-                    if (found)
+                    if (ltr.Name.StartsWith("BG_"))
                     {
                         value = 0;
                         // One matching layer is enough, so the scan stops at the first hit.
@@ -203,7 +200,7 @@ namespace pxCommands.ToolMain
                 
 
             TabbedDialogExtension tde =
-             new TabbedDialogExtension((System.Windows.Forms.Control)_uc,
+             new TabbedDialogExtension(_uc,
                                         new TabbedDialogAction(OnOK),
                                         new TabbedDialogAction(OnCancel),
                                         new TabbedDialogAction(OnHelp),

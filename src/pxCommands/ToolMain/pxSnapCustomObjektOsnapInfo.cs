@@ -23,16 +23,14 @@ namespace pxCommands.ToolMain
         {
             // set a linewidth so the point candidate is clearly visible
             int iGlyphSize = CustomObjectSnapMode.GlyphSize;
-            Point2d olSquareSize = vd.Viewport.GetNumPixelsInUnitSquare(this.pt);
+            Point2d pixelsPerUnit = vd.Viewport.GetNumPixelsInUnitSquare(this.pt);
             // Converts the glyph size from pixels to drawing units at this point, enlarged by 20
             // percent. For example, a size of 10 pixels at 20 pixels per unit gives a radius of
             // 0.6.
-            double dGlyphRadius = ((double)iGlyphSize / olSquareSize.Y) * 1.2;
+            double dGlyphRadius = (iGlyphSize / pixelsPerUnit.Y) * 1.2;
 
-            Matrix3d aWorldToEye = vd.Viewport.EyeToWorldTransform;
-            // The result of this transform is discarded, so this line has no effect.
-            Vector3d.XAxis.TransformBy(aWorldToEye);
-            Point3d acPt3dCenter = this.pt.TransformBy(aWorldToEye);
+            Matrix3d aEyeToWorld = vd.Viewport.EyeToWorldTransform;
+            Point3d acPt3dCenter = this.pt.TransformBy(aEyeToWorld);
 
             // The current colour and line weight are saved here and restored after drawing, so
             // later geometry in this viewport keeps its traits.
