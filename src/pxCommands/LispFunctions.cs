@@ -774,8 +774,8 @@ namespace pxCommands
         #region " Funktionen: Extrusion/Transformation "
 
         /// <summary>
-        /// Arguments are read by type code, not by position. 5006 is an entity name (ObjectId),
-        /// 5009 is a 3D point, and a T atom asks for the inverse transform. The first point becomes
+        /// Arguments are read by type code, not by position. An ObjectId is an entity name, a
+        /// Point3d is a 3D point, and a T atom asks for the inverse transform. The first point becomes
         /// pt1 and every later point overwrites pt2.
         /// </summary>
         [LispFunction("pxTransObjectToWCS")]
@@ -790,13 +790,13 @@ namespace pxCommands
             bool bInverse = false;
             foreach (Autodesk.AutoCAD.DatabaseServices.TypedValue arg in args)
             {
-                if (arg.TypeCode == 5006)
+                if (arg.TypeCode == (int)Autodesk.AutoCAD.Runtime.LispDataType.ObjectId)
                 {
                     _obID = (Autodesk.AutoCAD.DatabaseServices.ObjectId)arg.Value;
                 }
                 else
                 {
-                    if (arg.TypeCode == 5009)
+                    if (arg.TypeCode == (int)Autodesk.AutoCAD.Runtime.LispDataType.Point3d)
                     {
                         if (!bPoint3D)
                         {
@@ -841,7 +841,7 @@ namespace pxCommands
 
         /// <summary>
         /// Moves the sub-entities of a block definition onto the standard basic layers. Only the
-        /// first text argument (code 5005) is used as the block name, and if there is none, nothing
+        /// first text argument is used as the block name, and if there is none, nothing
         /// happens.
         /// </summary>
         [LispFunction("pxMnuBlockBauteilSetLayers")]
@@ -852,7 +852,7 @@ namespace pxCommands
             string _blkName = "";
             foreach (Autodesk.AutoCAD.DatabaseServices.TypedValue arg in args)
             {
-                if (arg.TypeCode == 5005)
+                if (arg.TypeCode == (int)Autodesk.AutoCAD.Runtime.LispDataType.Text)
                 {
                     _blkName = (string)arg.Value;
                     break;
@@ -949,10 +949,9 @@ namespace pxCommands
                 _pdfDialog.Close();
                 _pdfDialog.Dispose();
                 Autodesk.AutoCAD.DatabaseServices.TypedValue[] args = _rb.AsArray();
-                // The Lisp list is parsed as a small state machine. The first ListBegin (5016)
-                // opens the outer list, the next one starts a record, and any further one starts a
-                // key/value pair. The first atom after that is the key and the next atoms are the
-                // value.
+                // The Lisp list is parsed as a small state machine. The first ListBegin opens the
+                // outer list, the next one starts a record, and any further one starts a key/value
+                // pair. The first atom after that is the key and the next atoms are the value.
                 bool bFirst = false;
                 bool bList = false;
                 bool bListPair = false;
@@ -967,7 +966,7 @@ namespace pxCommands
                     int _k = arg.TypeCode;
                     switch (_k)
                     {
-                        case 5016:
+                        case (int)Autodesk.AutoCAD.Runtime.LispDataType.ListBegin:
                             if (!bFirst)
                             {
                                 bFirst = true;
@@ -991,10 +990,10 @@ namespace pxCommands
                             }
                             break;
 
-                        // A DottedPair (5018) or a ListEnd (5017) finishes the current pair. When
+                        // A DottedPair or a ListEnd finishes the current pair. When
                         // no pair is open, it finishes the current record instead. Records are
                         // numbered from 1 in the order they are found.
-                        case 5018:
+                        case (int)Autodesk.AutoCAD.Runtime.LispDataType.DottedPair:
                             if (bListPair)
                             {
                                 bListPair = false;
@@ -1012,7 +1011,7 @@ namespace pxCommands
                                 }
                             }
                             break;
-                        case 5017:
+                        case (int)Autodesk.AutoCAD.Runtime.LispDataType.ListEnd:
                             if (bListPair)
                             {
                                 bListPair = false;
@@ -1105,11 +1104,11 @@ namespace pxCommands
                 {
                     // The first ObjectId fills sldID and the second fills lineID. Which one really
                     // is the solid is decided later by type.
-                    if (item.TypeCode == 5006 & sldID == Autodesk.AutoCAD.DatabaseServices.ObjectId.Null)
+                    if (item.TypeCode == (int)Autodesk.AutoCAD.Runtime.LispDataType.ObjectId & sldID == Autodesk.AutoCAD.DatabaseServices.ObjectId.Null)
                     {
                         sldID = (Autodesk.AutoCAD.DatabaseServices.ObjectId)item.Value;
                     }
-                    else if (item.TypeCode == 5006 & lineID == Autodesk.AutoCAD.DatabaseServices.ObjectId.Null)
+                    else if (item.TypeCode == (int)Autodesk.AutoCAD.Runtime.LispDataType.ObjectId & lineID == Autodesk.AutoCAD.DatabaseServices.ObjectId.Null)
                     {
                         lineID = (Autodesk.AutoCAD.DatabaseServices.ObjectId)item.Value;
                     }
@@ -1300,10 +1299,10 @@ namespace pxCommands
             {
                 int _pos = itm.Key;
                 System.Reflection.PropertyInfo _pInfo = itm.Value;
-                // A position beyond the argument list, or a value of nil (5019) or void (5021),
+                // A position beyond the argument list, or a value of nil or T,
                 // keeps the value the data record already holds. A supplied value is used only for
                 // properties that also carry a FilterAttribute.
-                if (args.Length > _pos && args[_pos].TypeCode != 5019 && args[_pos].TypeCode != 5021)
+                if (args.Length > _pos && args[_pos].TypeCode != (int)Autodesk.AutoCAD.Runtime.LispDataType.Nil && args[_pos].TypeCode != (int)Autodesk.AutoCAD.Runtime.LispDataType.T_atom)
                 {
                     if (dictFilteredFilterAttrPInfos.ContainsKey(_pInfo))
                     {
