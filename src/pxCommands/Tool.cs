@@ -50,9 +50,9 @@ namespace pxCommands
                 }
 
                 // Objekt veröffentlichen
-                BlockTableRecord zModelSpace = _Database.dtGetModelSpace(pxCommands.ToolMain.mInitialize._db, acTrans);
-                _BlockTableRecord.dtAppendEntity(zModelSpace, acTrans, blkRef);
-                zModelSpace.Close();
+                BlockTableRecord modelSpace = _Database.dtGetModelSpace(pxCommands.ToolMain.mInitialize._db, acTrans);
+                _BlockTableRecord.dtAppendEntity(modelSpace, acTrans, blkRef);
+                modelSpace.Close();
                 acTrans.Commit();
             }
         }

@@ -14,7 +14,7 @@ namespace pxCommands.AssemblyInfo
         {
             Assembly assembly = typeof(AssemblyInfo).Assembly;
             ApplicationName = assembly.GetName().Name;
-            ApplicationFilenBaseName = Path.GetFileNameWithoutExtension(assembly.Location);
+            ApplicationFileBaseName = Path.GetFileNameWithoutExtension(assembly.Location);
             ApplicationLocation = Path.GetDirectoryName(assembly.Location) + Path.DirectorySeparatorChar;
 
             CommandsGlobal.Clear();

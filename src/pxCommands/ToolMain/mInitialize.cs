@@ -1,6 +1,6 @@
 namespace pxCommands.ToolMain
 {
-    #region ii. Imports
+    #region Imports
     using System;
     using System.Collections.Generic;
     using System.Reflection;
@@ -37,7 +37,7 @@ namespace pxCommands.ToolMain
 
         protected static string ApplicationName = "";
         protected static string ApplicationLocation = "";
-        protected static string ApplicationFilenBaseName = "";
+        protected static string ApplicationFileBaseName = "";
 
         protected static List<string> CommandsGlobal = new List<String>();
         protected static List<String> CommandsLocal = new List<String>();
@@ -100,7 +100,7 @@ namespace pxCommands.ToolMain
             #endregion
                         
             //Register the global and local commands of the toolbox
-            RegistryUpdate.CreateDemandLoadingEntries(ApplicationName, ApplicationLocation + ApplicationFilenBaseName + ".dll", CommandsGlobal, CommandsLocal, CommandGroups, 2, true);
+            RegistryUpdate.CreateDemandLoadingEntries(ApplicationName, ApplicationLocation + ApplicationFileBaseName + ".dll", CommandsGlobal, CommandsLocal, CommandGroups, 2, true);
 
             var tabDlg = new TabbedDialogEventHandler(Application_DisplayingOptionDialog);
             // The options tab is added each time the dialog is shown, not once here, so the

@@ -6,7 +6,7 @@ namespace pxCommands.acMain
 
     public class acMain : mInitialize
 	{
-        #region ii._ initialize of the _db=this.ActiveDocument.Database;
+        #region initialize of the _db=this.ActiveDocument.Database;
         /// <summary>
         /// Initialize commands from other classes when executed
         /// write in _doc=Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
