@@ -191,7 +191,7 @@ namespace PX.Daten
             _MKL = _strArrSpl[0];
             _FilterProperties = new Dictionary<PropertyInfo, object>();
             _db = _CurrentDb;
-            global::System.IO.StreamReader _SR = new global::System.IO.StreamReader(_FileName);
+            StreamReader _SR = new StreamReader(_FileName);
             while (_SR.EndOfStream == false)
             {
                 string _LineText = _SR.ReadLine();
@@ -228,7 +228,7 @@ namespace PX.Daten
             _MKL = _strArrSpl[0];
             _FilterProperties = new Dictionary<PropertyInfo, object>();
             _db = _CurrentDb;
-            global::System.IO.StreamReader _SR = new global::System.IO.StreamReader(_FileName);
+            StreamReader _SR = new StreamReader(_FileName);
             while (_SR.EndOfStream==false)
             {
                 string _LineText = _SR.ReadLine();
