@@ -990,9 +990,9 @@ namespace pxCommands
                             }
                             break;
 
-                        // A DottedPair or a ListEnd finishes the current pair. When
-                        // no pair is open, it finishes the current record instead. Records are
-                        // numbered from 1 in the order they are found.
+                        // A DottedPair or a ListEnd finishes the current pair. When no pair is
+                        // open, it finishes the current record instead. Records are numbered
+                        // from 1 in the order they are found.
                         case (int)Autodesk.AutoCAD.Runtime.LispDataType.DottedPair:
                             if (bListPair)
                             {
